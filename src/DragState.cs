@@ -1,0 +1,5 @@
+public enum DragState
+{
+    None,
+    Drag
+}

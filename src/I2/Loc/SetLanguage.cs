@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace I2.Loc
+{
+	[AddComponentMenu("I2/Localization/SetLanguage Button")]
+	public class SetLanguage : MonoBehaviour
+	{
+		public string _Language;
+		
+		void OnClick()
+		{
+			ApplyLanguage();
+		}
+
+
+		public void ApplyLanguage()
+		{
+			// Unknown language names are ignored, leaving the current language unchanged.
+			if (LocalizationManager.HasLanguage(_Language))
+				LocalizationManager.CurrentLanguage = _Language;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct PointInfo
+{
+    public GameObject obj;
+}

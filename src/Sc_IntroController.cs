@@ -1,0 +1,12 @@
+public enum AndroidPlatform
+{
+    Google,
+    Amazon
+}
+
+public enum DeviceType
+{
+    Phone,
+    Tablet,
+    Unknown
+}

@@ -1,0 +1,4 @@
+public enum SceneState
+{
+    Ready, Normal, Sub, AnswerActiveTime, AnswerTime, StampTime, StickerTime
+}

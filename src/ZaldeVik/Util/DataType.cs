@@ -1,0 +1,9 @@
+namespace ZaldeVik.Util {
+    public enum DataType {
+        Int,
+        Float,
+        String,
+        Bool,
+        Object
+    }
+}
