@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeVik.Util;
 
 /// <summary>
 /// Process-wide key/value store that lasts only while the app is running. Each type has its own

@@ -323,11 +323,11 @@ public class Sc_MainScene : Sc_BaseFW
 			// the app was opened.
 			DateTime startDate = DateTime.Now;
 
-			ZaldeVik.Util.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(0, startDate.AddDays(1).ToString("yyyyMMddHHmmss"), strPush[0]);
-			ZaldeVik.Util.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(1, startDate.AddDays(2).ToString("yyyyMMddHHmmss"), strPush[1]);
-			ZaldeVik.Util.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(2, startDate.AddDays(3).ToString("yyyyMMddHHmmss"), strPush[2]);
-			ZaldeVik.Util.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(3, startDate.AddDays(7).ToString("yyyyMMddHHmmss"), strPush[3]);
-			ZaldeVik.Util.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(4, startDate.AddDays(14).ToString("yyyyMMddHHmmss"), strPush[4]);
+			ZaldeVik.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(0, startDate.AddDays(1).ToString("yyyyMMddHHmmss"), strPush[0]);
+			ZaldeVik.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(1, startDate.AddDays(2).ToString("yyyyMMddHHmmss"), strPush[1]);
+			ZaldeVik.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(2, startDate.AddDays(3).ToString("yyyyMMddHHmmss"), strPush[2]);
+			ZaldeVik.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(3, startDate.AddDays(7).ToString("yyyyMMddHHmmss"), strPush[3]);
+			ZaldeVik.SingletonInterface<ZaldeVik.Util.SSApplication>.Instance.application.AddLocalPush(4, startDate.AddDays(14).ToString("yyyyMMddHHmmss"), strPush[4]);
 
 			PlayerPrefs.SetInt("PushCheck", 1);
 			PlayerPrefs.Save();

@@ -309,7 +309,7 @@ public class Sc_PopupController : MonoBehaviour {
         }
 
         // On Amazon builds the full pack is always sold, whichever offer was requested.
-        if (ZaldeVik.Util.SettingInspector.GetCurrentAndroidPlatform() == AndroidPlatform.Amazon)
+        if (SettingInspector.GetCurrentAndroidPlatform() == AndroidPlatform.Amazon)
         {
             strID = "kr.co.zaldevik.mybody.fullpack";
         }

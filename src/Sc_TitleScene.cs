@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.Video;
 using ZaldeVik.Util;
+using ZaldeVik;
 
 public class Sc_TitleScene : MonoBehaviour
 {

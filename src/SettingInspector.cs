@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeVik.Util;
 
 /// <summary>
 /// 각 타입에 따른 설치 파일을 다르게 빌드하기 위한 프로파일 선택 값 입니다. 
@@ -9,6 +10,7 @@ public enum AndroidPlatform
     GooglePlay,
     OneStore,
     UNKNOWN,
+    Amazon,
 }
 
 /// <summary>

@@ -126,7 +126,7 @@ namespace ZaldeVik.Util.Patcher
                     {
                         if (Application.platform == RuntimePlatform.Android)
                         {
-                            if (SettingInspector.GetCurrentAndroidPlatform() == AndroidPlatform.Playstore)
+                            if (SettingInspector.GetCurrentAndroidPlatform() == AndroidPlatform.GooglePlay)
                             {
                                 Application.OpenURL("market://details?id=" + SettingInspector.GetstoreId());
                             }

@@ -1,0 +1,129 @@
+// Stand-in for the I2 Localization plug-in: the language sources are one plain CSV in Resources
+// ("I2Languages": a header row "Key,<language>,...", then one row per term). The current language
+// starts as the device language when the terms have it, else the first one.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace I2.Loc
+{
+    public class LanguageSourceData
+    {
+        internal List<string> languages = new List<string>();
+        internal Dictionary<string, string[]> terms = new Dictionary<string, string[]>();
+    }
+
+    public static class LocalizationManager
+    {
+        private static string current;
+
+        public static List<LanguageSourceData> Sources = new List<LanguageSourceData>();
+
+        public static string CurrentLanguage
+        {
+            get
+            {
+                if (current == null)
+                {
+                    List<string> all = GetAllLanguages(true);
+                    string device = Application.systemLanguage.ToString();
+                    current = all.Contains(device) ? device : (all.Count > 0 ? all[0] : string.Empty);
+                }
+                return current;
+            }
+            set { current = value; }
+        }
+
+        public static bool UpdateSources()
+        {
+            if (Sources.Count > 0)
+            {
+                return true;
+            }
+            TextAsset csv = Resources.Load<TextAsset>("I2Languages");
+            if (csv == null)
+            {
+                return false;
+            }
+            LanguageSourceData source = new LanguageSourceData();
+            string[] lines = csv.text.Replace("\r", "").Split('\n');
+            source.languages.AddRange(Split(lines[0]).GetRange(1, Split(lines[0]).Count - 1));
+            for (int i = 1; i < lines.Length; i++)
+            {
+                if (lines[i].Length == 0)
+                {
+                    continue;
+                }
+                List<string> cells = Split(lines[i]);
+                source.terms[cells[0]] = cells.GetRange(1, cells.Count - 1).ToArray();
+            }
+            Sources.Add(source);
+            return true;
+        }
+
+        /// <summary>One CSV row; quoted cells may hold commas and doubled quotes.</summary>
+        private static List<string> Split(string line)
+        {
+            List<string> cells = new List<string>();
+            System.Text.StringBuilder cell = new System.Text.StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (quoted && c == '"' && i + 1 < line.Length && line[i + 1] == '"')
+                {
+                    cell.Append('"');
+                    i++;
+                }
+                else if (c == '"')
+                {
+                    quoted = !quoted;
+                }
+                else if (c == ',' && !quoted)
+                {
+                    cells.Add(cell.ToString());
+                    cell.Clear();
+                }
+                else
+                {
+                    cell.Append(c);
+                }
+            }
+            cells.Add(cell.ToString());
+            return cells;
+        }
+
+        public static bool HasLanguage(string language) { return GetAllLanguages(true).Contains(language); }
+
+        public static List<string> GetAllLanguages(bool skipDisabled = true)
+        {
+            UpdateSources();
+            List<string> all = new List<string>();
+            foreach (LanguageSourceData source in Sources)
+            {
+                foreach (string language in source.languages)
+                {
+                    if (!all.Contains(language))
+                    {
+                        all.Add(language);
+                    }
+                }
+            }
+            return all;
+        }
+
+        /// <summary>The term in the current language; null when there is none.</summary>
+        public static string GetTranslation(string term)
+        {
+            UpdateSources();
+            foreach (LanguageSourceData source in Sources)
+            {
+                int index = source.languages.IndexOf(CurrentLanguage);
+                if (index >= 0 && source.terms.TryGetValue(term, out string[] values) && index < values.Length && values[index].Length > 0)
+                {
+                    return values[index];
+                }
+            }
+            return null;
+        }
+    }
+}
