@@ -32,25 +32,46 @@ namespace StandIn
                     c.destroyed = true;
                 }
             }
-            List<Assembly> app = new List<Assembly> { typeof(Engine).Assembly, Scripts };
-            foreach (Type t in StaticTypes(app))
+            if (statics == null)
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                statics = new List<KeyValuePair<FieldInfo, object>>();
+                foreach (Type t in StaticTypes(new List<Assembly> { typeof(Engine).Assembly, Scripts }))
                 {
-                    if (!f.IsLiteral && !f.IsInitOnly)
+                    try
                     {
-                        f.SetValue(null, null);
+                        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    }
+                    catch (TypeInitializationException)
+                    {
+                    }
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (!f.IsLiteral && !f.IsInitOnly)
+                        {
+                            statics.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+                        }
                     }
                 }
-                try
-                {
-                    t.TypeInitializer?.Invoke(null, null);
-                }
-                catch (TargetInvocationException)
-                {
-                }
             }
+            foreach (KeyValuePair<FieldInfo, object> s in statics)
+            {
+                s.Key.SetValue(null, Fresh(s.Value));
+            }
+            Engine.random = new System.Random(1);
             Device.dataPath = dataPath;
+        }
+
+        /// <summary>Every static field of the scripts and the stand-ins with its value at start.</summary>
+        private static List<KeyValuePair<FieldInfo, object>> statics;
+
+        /// <summary>A start value again: a new empty object in place of a collection or similar.</summary>
+        private static object Fresh(object start)
+        {
+            if (start == null || start is string || start is Delegate || start.GetType().IsValueType || start.GetType().GetConstructor(Type.EmptyTypes) == null)
+            {
+                return start;
+            }
+            return Activator.CreateInstance(start.GetType());
         }
 
         /// <summary>The project's scripts, loaded by name as Unity loads the game's assembly.</summary>

@@ -1,0 +1,2 @@
+// One engine stand-in is shared by every test, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
