@@ -281,6 +281,10 @@ namespace UnityEngine
             texHeight = height;
         }
 
+        /// <summary>Nothing is rendered, so a screen read leaves the texture blank.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void Apply() { }
+
         /// <summary>Reads the size from a PNG header; other data is refused.</summary>
         internal bool LoadPng(byte[] data)
         {

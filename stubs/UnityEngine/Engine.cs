@@ -643,7 +643,8 @@ namespace UnityEngine
             {
                 return r.waitOperation.isDone;
             }
-            return r.wakeTime < 0f || time >= r.wakeTime;
+            // A small tolerance keeps float sums of the fixed step from slipping a wait by a frame.
+            return r.wakeTime < 0f || time >= r.wakeTime - 1e-4f;
         }
 
         private static void ResumeRoutines(bool endOfFrame)
