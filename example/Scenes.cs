@@ -41,13 +41,19 @@ namespace Example
             }
         }
 
-        public static void BuildTitle()
+        /// <summary>The background music the title holds; it stays across scene loads.</summary>
+        public static void BuildMusic()
         {
             GameObject bgm = Obj("MainBGM");
             AudioSource music = bgm.Add<AudioSource>();
             music.clip = Clip("bgm", 30f);
             music.loop = true;
             bgm.Add<Sc_MainBGM>();
+        }
+
+        public static void BuildTitle()
+        {
+            BuildMusic();
             GameObject uiRoot = Obj("UI Root");
             uiRoot.Add<UIRoot>();
             GameObject bgGroup = Obj("TitleBgGroup", uiRoot);
