@@ -227,6 +227,36 @@ namespace StandIn
             }
         }
 
+        /// <summary>The open native dialog as {title, message, accept, cancel}; null when none is open.</summary>
+        public static string[] Dialog
+        {
+            get
+            {
+                TheNextFlow.UnityPlugins.MobileNativePopups.Dialog d = TheNextFlow.UnityPlugins.MobileNativePopups.open;
+                return d == null ? null : new[] { d.title, d.message, d.accept, d.cancel };
+            }
+        }
+
+        /// <summary>Answers the open native dialog with its accept (ok) or cancel button, then runs a frame.</summary>
+        public static void Answer(bool ok)
+        {
+            TheNextFlow.UnityPlugins.MobileNativePopups.Dialog d = TheNextFlow.UnityPlugins.MobileNativePopups.open;
+            if (d == null)
+            {
+                throw new InvalidOperationException("No native dialog is open");
+            }
+            TheNextFlow.UnityPlugins.MobileNativePopups.open = null;
+            (ok ? d.acceptAction : d.cancelAction)?.Invoke();
+            Engine.RunFrame();
+        }
+
+        public static List<string> Toasts { get { return new List<string>(ToastPlugin.ToastHelper.shown); } }
+
+        public static List<Assets.SimpleAndroidNotifications.NotificationParams> Notifications
+        {
+            get { return new List<Assets.SimpleAndroidNotifications.NotificationParams>(Assets.SimpleAndroidNotifications.NotificationManager.scheduled); }
+        }
+
         public static Action<LogType, string> LogListener { set { Debug.listener = value; } }
 
         public static List<string> Log { get { lock (Debug.entries) { return new List<string>(Debug.entries); } } }
