@@ -125,7 +125,7 @@ public class LanguageManager: MonoBehaviour
             case SystemLanguage.Norwegian: return "no";
             case SystemLanguage.Polish: return "pl";
             case SystemLanguage.Portuguese: return "pt";
-            case SystemLanguage.Romanian: return "rm";
+            case SystemLanguage.Romanian: return "ro";
             case SystemLanguage.Russian: return "ru";
             case SystemLanguage.Slovak: return "sk";
             case SystemLanguage.Slovenian: return "sl";
