@@ -398,9 +398,8 @@ public class Sc_HeartRun : Sc_BaseFW
                 lstTreeR[lstSideCount - 1 - nextIndex].transform.position = treePosFirst;
                 lstTreeR[lstSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
 
-                // Both grass sides use the tree slot-0 values here, not the grass values.
-                lstGrassL[lstSideCount - 1 - nextIndex].transform.position = lstTreeTargetPos[0];
-                lstGrassL[lstSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
+                lstGrassL[lstSideCount - 1 - nextIndex].transform.position = lstGrassTargetPos[0];
+                lstGrassL[lstSideCount - 1 - nextIndex].transform.localScale = lstGrassTargetScale[0];
 
                 Vector3 grassPosFirst = new Vector3(-lstGrassTargetPos[0].x, lstGrassTargetPos[0].y, lstGrassTargetPos[0].z);
                 lstGrassR[lstSideCount - 1 - nextIndex].transform.position = grassPosFirst;
