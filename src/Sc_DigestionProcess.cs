@@ -451,6 +451,7 @@ public class Sc_DigestionProcess : Sc_BaseFW
         diAni["Food2"].Play("gm08_food02_idle02");
 
         // Enabling the IntL collider here makes the large intestine the final tap target.
+        diAni["Sto"].gameObject.GetComponent<Collider2D>().enabled = false;
         diAni["IntL"].gameObject.GetComponent<Collider2D>().enabled = true;
         isTap = false;
         while (!isTap)
