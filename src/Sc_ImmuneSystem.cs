@@ -128,6 +128,7 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
         nDelEnemyCount = 0;
         StartCoroutine(AniCorFirst());
+        StartCoroutine(AniCorEnemyIdle());
     }
 
     public override void TouchBeganEvent()
@@ -151,6 +152,7 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
         player.SetActive(false);
         playerAttack.SetActive(true);
+        StartCoroutine(toggleCor = AniCorToggle(turnBackTrans.localScale));
     }
 
     public override void TouchMovedEvent()
