@@ -14,6 +14,8 @@ namespace Example
         public static int Main()
         {
             Host.Reset();
+            string content = System.IO.Path.Combine(AppContext.BaseDirectory, "ServerContent");
+            Host.Setting("HTTP_PROXY", Server.StandInServer.Start(content, System.IO.Path.Combine(Application.persistentDataPath, "server")));
             Host.LogListener = (type, text) => Console.WriteLine(type + ": " + text);
             SceneManager.sceneLoaded += (scene, mode) => Scenes.BuildScene(scene.name);
             Host.LoadScene(Scenes.Title);
@@ -21,6 +23,7 @@ namespace Example
             bool home = Host.RunUntil(() => Host.ActiveScene == Scenes.Home && GameObject.Find("MainObjectGroup") != null, 60f);
             Host.Frame(60);
             Console.WriteLine(home ? "Home is up." : "Home did not come up.");
+            Server.StandInServer.Stop();
             return home ? 0 : 1;
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Java bridge on the phone (a device, not rebuilt). It answers exactly the
 // Java classes and members the scripts call, from the phone's settings: STANDIN_COUNTRY,
-// STANDIN_LANGUAGE, STANDIN_TEST_MODE and STANDIN_INSTALLED (installed app ids and URL schemes,
+// STANDIN_LANGUAGE, STANDIN_OS_VERSION, STANDIN_TEST_MODE and STANDIN_INSTALLED (installed app ids and URL schemes,
 // comma separated). Starting an activity that nothing installed can handle throws, as on Android.
 using System;
 using System.Collections.Generic;
@@ -97,7 +97,7 @@ namespace UnityEngine
                 case "java.util.Locale.getLanguage":
                     return LanguageCode();
                 case "android.os.Build$VERSION.RELEASE":
-                    return "10";
+                    return Device.Get("STANDIN_OS_VERSION", "10");
                 case "kr.co.zaldevik.sspatcher.SSTestMode.IsTestMode":
                     return Device.Get("STANDIN_TEST_MODE", "0") == "1";
                 default:

@@ -1,5 +1,6 @@
 // Stand-in for Unity's web requests (WWW, UnityWebRequest): real HTTP with HttpClient, run in the
-// background and polled by the scripts' coroutines; completion is reported on the frame loop. The
+// background and polled by the scripts' coroutines; the frame a request is sent in waits for its
+// answer (so runs repeat exactly), and completion is reported on the frame loop. The
 // setting HTTP_PROXY points the scripts' fixed hosts at the servers stand-in; with the phone's
 // network off (STANDIN_NETWORK=none) every request fails. file:// URLs read local files.
 using System;
@@ -92,7 +93,14 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            Http.Send("GET", url, null, new Dictionary<string, string>()).ContinueWith(t => result = t.Result);
+            Task done = Http.Send("GET", url, null, new Dictionary<string, string>()).ContinueWith(t => result = t.Result);
+            Action wait = null;
+            wait = () =>
+            {
+                done.Wait();
+                Engine.frameHooks.Remove(wait);
+            };
+            Engine.frameHooks.Add(wait);
         }
 
         public override bool keepWaiting { get { return result == null; } }
@@ -180,7 +188,7 @@ namespace UnityEngine.Networking
 
         public Dictionary<string, string> GetResponseHeaders() { return result?.headers; }
 
-        /// <summary>The operation completes on the frame loop once the response has arrived.</summary>
+        /// <summary>The operation completes on the frame loop: the frame it is sent in waits for the response.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
@@ -188,10 +196,7 @@ namespace UnityEngine.Networking
             Action poll = null;
             poll = () =>
             {
-                if (!task.IsCompleted)
-                {
-                    return;
-                }
+                task.Wait();
                 Engine.frameHooks.Remove(poll);
                 result = task.Result;
                 if (!result.networkError)
