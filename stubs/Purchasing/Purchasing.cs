@@ -1,10 +1,27 @@
 // Stand-in for Unity IAP and the app store (billing, not rebuilt). Products come from
-// Resources/IAPProductCatalog.json. The store answers unpaid: it initializes with no receipts, a
-// purchase is declined, and receipt validation refuses anything the store did not issue.
+// Resources/IAPProductCatalog.json. The store answers unpaid: a purchase is declined unless the
+// host's StandIn.AppStore.Approve() was called in this run; then the store issues a signed receipt
+// and keeps it in its records (a file under persistentDataPath, as a phone's store keeps its
+// purchases), from which a later start or a restore hands each product its receipt. Receipt
+// validation refuses anything the store did not sign.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
+
+namespace StandIn
+{
+    /// <summary>Host side of the store: a test's own call that makes it approve purchases in this run.</summary>
+    public static class AppStore
+    {
+        internal static bool approves;
+
+        public static void Approve() { approves = true; }
+    }
+}
 
 namespace UnityEngine.Purchasing
 {
@@ -144,6 +161,11 @@ namespace UnityEngine.Purchasing
         void RegisterPurchaseDeferredListener(Action<Product> callback);
     }
 
+    public interface IGooglePlayStoreExtensions
+    {
+        void RestoreTransactions(Action<bool> callback);
+    }
+
     public class ProductDefinition
     {
         public string id { get; internal set; }
@@ -180,24 +202,80 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>The store: it answers on the frame after a request, as a store answers later.</summary>
-    internal sealed class Store : IStoreController, IExtensionProvider, IAppleExtensions
+    internal sealed class Store : IStoreController, IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
     {
-        internal static List<string> issuedReceipts = new List<string>();
+        /// <summary>The store's signing key; the app is given it to check receipts (GooglePlayTangle).</summary>
+        internal static readonly byte[] key = Encoding.UTF8.GetBytes("stand-in store signing key");
 
         internal IStoreListener listener;
         internal ProductCollection collection = new ProductCollection();
 
         public ProductCollection products { get { return collection; } }
 
+        private static string RecordsPath { get { return Path.Combine(Application.persistentDataPath, "AppStore", "purchases.json"); } }
+
         public void InitiatePurchase(string productId)
         {
             Product product = collection.WithID(productId);
-            Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled));
+            if (!StandIn.AppStore.approves)
+            {
+                Later(() => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
+                return;
+            }
+            List<string> records = Records();
+            records.Add(Issue(productId, "GPA." + Guid.NewGuid().ToString("N"), DateTime.UtcNow));
+            Directory.CreateDirectory(Path.GetDirectoryName(RecordsPath));
+            File.WriteAllText(RecordsPath, JsonSerializer.Serialize(records));
+            HandOutReceipts();
+            Later(() => listener.ProcessPurchase(new PurchaseEventArgs { purchasedProduct = product }));
         }
 
         public T GetExtension<T>() { return (T)(object)this; }
 
         public void RegisterPurchaseDeferredListener(Action<Product> callback) { }
+
+        /// <summary>Hands each product the receipt of its last purchase in the store's records, then answers.</summary>
+        public void RestoreTransactions(Action<bool> callback)
+        {
+            HandOutReceipts();
+            Later(() => callback(true));
+        }
+
+        internal void HandOutReceipts()
+        {
+            foreach (string receipt in Records())
+            {
+                JsonElement r = JsonDocument.Parse(receipt).RootElement;
+                Product product = collection.WithID(r.GetProperty("productId").GetString());
+                if (product != null)
+                {
+                    product.receipt = receipt;
+                    product.transactionID = r.GetProperty("transactionId").GetString();
+                }
+            }
+        }
+
+        private static List<string> Records()
+        {
+            return File.Exists(RecordsPath) ? JsonSerializer.Deserialize<List<string>>(File.ReadAllText(RecordsPath)) : new List<string>();
+        }
+
+        private static string Issue(string productId, string transactionId, DateTime date)
+        {
+            string payload = productId + "|" + transactionId + "|" + date.ToString("o");
+            return JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                { "productId", productId },
+                { "transactionId", transactionId },
+                { "purchaseDate", date.ToString("o") },
+                { "signature", Sign(key, payload) },
+            });
+        }
+
+        internal static string Sign(byte[] signingKey, string payload)
+        {
+            return Convert.ToBase64String(HMACSHA256.HashData(signingKey, Encoding.UTF8.GetBytes(payload)));
+        }
 
         internal static void Later(Action action)
         {
@@ -222,6 +300,7 @@ namespace UnityEngine.Purchasing
                 metadata = new ProductMetadata { localizedPrice = item.priceValue, localizedPriceString = item.price, localizedTitle = item.title, localizedDescription = item.description },
                 availableToPurchase = true,
             }).ToArray();
+            store.HandOutReceipts();
             Store.Later(() => listener.OnInitialized(store, store));
         }
     }
@@ -240,7 +319,7 @@ namespace UnityEngine.Purchasing.Security
 
     public class GooglePlayTangle
     {
-        public static byte[] Data() { return new byte[0]; }
+        public static byte[] Data() { return Store.key; }
     }
 
     public class AppleTangle
@@ -250,16 +329,39 @@ namespace UnityEngine.Purchasing.Security
 
     public class CrossPlatformValidator
     {
-        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
+        private readonly byte[] googleKey;
 
-        /// <summary>Refuses every receipt the store did not issue.</summary>
+        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { googleKey = googlePublicKey; }
+
+        /// <summary>Refuses every receipt whose signature is not the store's.</summary>
         public IPurchaseReceipt[] Validate(string receipt)
         {
-            if (string.IsNullOrEmpty(receipt) || !Store.issuedReceipts.Contains(receipt))
+            try
             {
-                throw new IAPSecurityException();
+                JsonElement r = JsonDocument.Parse(receipt).RootElement;
+                Receipt valid = new Receipt
+                {
+                    productID = r.GetProperty("productId").GetString(),
+                    transactionID = r.GetProperty("transactionId").GetString(),
+                    purchaseDate = DateTime.Parse(r.GetProperty("purchaseDate").GetString(), null, System.Globalization.DateTimeStyles.RoundtripKind),
+                };
+                string payload = valid.productID + "|" + valid.transactionID + "|" + r.GetProperty("purchaseDate").GetString();
+                if (Store.Sign(googleKey, payload) == r.GetProperty("signature").GetString())
+                {
+                    return new IPurchaseReceipt[] { valid };
+                }
             }
-            return new IPurchaseReceipt[0];
+            catch (Exception)
+            {
+            }
+            throw new IAPSecurityException();
+        }
+
+        private class Receipt : IPurchaseReceipt
+        {
+            public string productID { get; set; }
+            public DateTime purchaseDate { get; set; }
+            public string transactionID { get; set; }
         }
     }
 }

@@ -156,6 +156,7 @@ public class SSIAPModule : IStoreListener
 
     public void RestorePurchase()
     {
+        extensions.GetExtension<IGooglePlayStoreExtensions>().RestoreTransactions(OnRestoreResult);
     }
 
     void OnRestoreResult(bool succ)
