@@ -39,7 +39,7 @@ public class PopupTests
     static int[] Digits() => Enumerable.Range(0, 3).Select(i => Gate("Wordnum_Panal", "word_" + i).GetComponent<Image>().sprite.texture.name.Last() - '0').ToArray();
 
     /// <summary>Opens the gate from the buy popup, waits for its open tween and taps three digits.</summary>
-    internal static void Tap(Func<int[], int[]> answer)
+    internal static void EnterDigits(Func<int[], int[]> answer)
     {
         if (!KidsLock.instance || !KidsLock.instance.gameObject.activeSelf)
         {
@@ -93,7 +93,8 @@ public class PopupTests
         Home();
         Popups.ActiveBuyPopup("sale");
         Assert.Equal("$2.99", GameObject.Find("PriceLable").GetComponent<UILabel>().text);
-        Popups.ClosePopupByName("PopupBuy");
+        Host.Click(Find(Popups.GetPopupObj("PopupBuy"), "CloseButton"));
+        Host.Seconds(0.25f);
 
         Host.Click(Find(GameObject.Find("LanguageButtonGroup"), "Japan"));
         Popups.ActiveBuyPopup("origin");
@@ -112,7 +113,7 @@ public class PopupTests
     public void GateTakesTheShownDigitsInOrderThenClosesAndStartsThePurchase()
     {
         Home();
-        Tap(d => d);
+        EnterDigits(d => d);
         Assert.True(Gate("Input_Panal").transform.Cast<Transform>().All(t => t.gameObject.activeSelf));
         Host.Seconds(0.5f);
         Assert.False(KidsLock.instance.gameObject.activeSelf);
@@ -125,7 +126,7 @@ public class PopupTests
     public void GateShakesAndRenewsDigitsOnAWrongRoundAndFailsAfterThree()
     {
         Home();
-        Tap(d => d.Select(x => (x + 1) % 10).ToArray());
+        EnterDigits(d => d.Select(x => (x + 1) % 10).ToArray());
         int[] first = Digits();
         Host.Frame(3);
         Assert.NotEqual(0f, Gate().transform.localPosition.x);
@@ -135,9 +136,9 @@ public class PopupTests
         Assert.True(Gate("Input_Panal").transform.Cast<Transform>().All(t => !t.gameObject.activeSelf));
         Assert.NotEqual(first, Digits());
 
-        Tap(d => new[] { d[0], d[1], (d[2] + 1) % 10 });
+        EnterDigits(d => new[] { d[0], d[1], (d[2] + 1) % 10 });
         Host.Seconds(0.4f);
-        Tap(d => new[] { (d[0] + 1) % 10, d[1], d[2] });
+        EnterDigits(d => new[] { (d[0] + 1) % 10, d[1], d[2] });
         Host.Seconds(0.7f);
         Assert.False(KidsLock.instance.gameObject.activeSelf);
         Assert.False(Popups.IsActivePopup());
