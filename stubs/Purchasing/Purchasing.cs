@@ -204,8 +204,12 @@ namespace UnityEngine.Purchasing
     /// <summary>The store: it answers on the frame after a request, as a store answers later.</summary>
     internal sealed class Store : IStoreController, IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
     {
-        /// <summary>The store's signing key; the app is given it to check receipts (GooglePlayTangle).</summary>
-        internal static readonly byte[] key = Encoding.UTF8.GetBytes("stand-in store signing key");
+        /// <summary>
+        /// The store's signing key, made anew in each process and held only in memory (no run
+        /// resets it), so no receipt but one this store issued can pass; the app is given it to
+        /// check receipts (GooglePlayTangle).
+        /// </summary>
+        internal static readonly byte[] key = RandomNumberGenerator.GetBytes(32);
 
         internal IStoreListener listener;
         internal ProductCollection collection = new ProductCollection();
