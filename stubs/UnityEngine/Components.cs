@@ -423,7 +423,12 @@ namespace UnityEngine
                 {
                     if (c is Collider2D col && col.enabled && !col.destroyed)
                     {
-                        list.Add(col);
+                        // A collider scaled to nothing has no shape, so it neither hits nor touches.
+                        col.Bounds(out Vector2 min, out Vector2 max);
+                        if (max.x > min.x && max.y > min.y)
+                        {
+                            list.Add(col);
+                        }
                     }
                 }
             }
