@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -27,9 +28,11 @@ public class Runner : MonoBehaviour
 public class ServerFixture : IDisposable
 {
     public readonly string dir = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
-    public readonly string proxy;
+    public string proxy;
 
-    public ServerFixture() { proxy = Server.StandInServer.Start(Path.Combine(dir, "content"), Path.Combine(dir, "record")); }
+    public ServerFixture() { Up(); }
+
+    public void Up() { proxy = Server.StandInServer.Start(Path.Combine(dir, "content"), Path.Combine(dir, "record")); }
 
     public void Dispose() { Server.StandInServer.Stop(); }
 
@@ -38,6 +41,13 @@ public class ServerFixture : IDisposable
         path = Path.Combine(dir, "content", path);
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllText(path, text);
+    }
+
+    /// <summary>The bodies posted to http://path, oldest first.</summary>
+    public string[] Posts(string path)
+    {
+        string d = Path.Combine(dir, "record", path);
+        return Directory.Exists(d) ? Directory.GetFiles(d).OrderBy(f => f.Length).ThenBy(f => f).Select(File.ReadAllText).ToArray() : new string[0];
     }
 
     /// <summary>A new run (on the same install unless newInstall) reaching the server.</summary>

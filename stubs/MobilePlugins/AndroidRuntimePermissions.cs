@@ -1,5 +1,6 @@
 // Stand-in for the runtime permission plug-in (a device feature): each permission has a state the
-// host can set (Denied until then); a request is recorded and answered with that state.
+// host can set (Denied until then) and an answer the user gives when asked (deny unless the host
+// says grant); a request is recorded, asks the user when not yet granted, and returns the state.
 using System.Collections.Generic;
 
 public static class AndroidRuntimePermissions
@@ -12,6 +13,7 @@ public static class AndroidRuntimePermissions
     }
 
     internal static Dictionary<string, Permission> states = new Dictionary<string, Permission>();
+    internal static List<string> grantWhenAsked = new List<string>();
     internal static List<string> requested = new List<string>();
 
     public static Permission CheckPermission(string permission)
@@ -22,6 +24,10 @@ public static class AndroidRuntimePermissions
     public static Permission RequestPermission(string permission)
     {
         requested.Add(permission);
+        if (grantWhenAsked.Contains(permission))
+        {
+            states[permission] = Permission.Granted;
+        }
         return CheckPermission(permission);
     }
 }

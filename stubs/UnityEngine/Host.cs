@@ -257,6 +257,22 @@ namespace StandIn
             get { return new List<Assets.SimpleAndroidNotifications.NotificationParams>(Assets.SimpleAndroidNotifications.NotificationManager.scheduled); }
         }
 
+        /// <summary>Sets a runtime permission's state and whether the user grants it when the app asks.</summary>
+        public static void Permission(string permission, AndroidRuntimePermissions.Permission state, bool grantWhenAsked = false)
+        {
+            AndroidRuntimePermissions.states[permission] = state;
+            AndroidRuntimePermissions.grantWhenAsked.Remove(permission);
+            if (grantWhenAsked)
+            {
+                AndroidRuntimePermissions.grantWhenAsked.Add(permission);
+            }
+        }
+
+        public static List<string> PermissionRequests { get { return new List<string>(AndroidRuntimePermissions.requested); } }
+
+        /// <summary>Push topic requests of this run: "+topic" subscribed, "-topic" unsubscribed.</summary>
+        public static List<string> Topics { get { lock (Firebase.Messaging.FirebaseMessaging.topics) { return new List<string>(Firebase.Messaging.FirebaseMessaging.topics); } } }
+
         public static Action<LogType, string> LogListener { set { Debug.listener = value; } }
 
         public static List<string> Log { get { lock (Debug.entries) { return new List<string>(Debug.entries); } } }

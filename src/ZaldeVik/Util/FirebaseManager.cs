@@ -63,7 +63,7 @@ namespace ZaldeVik.Util
 
 
         /// <summary>
-        /// Builds the device record and then syncs topics. userInfo is static and JObject.Add
+        /// Builds and posts the device record, then syncs topics. userInfo is static and JObject.Add
         /// throws on a key that already exists, so a second token delivery in the same session
         /// throws at the first Add and never reaches the topic sync.
         /// </summary>
@@ -86,6 +86,7 @@ namespace ZaldeVik.Util
             userInfo.Add("timezone", (int)System.TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow).TotalSeconds);
             userInfo.Add("country", NativeManager.GetCountryCodeFromNative().ToLower());
             userInfo.Add("status", "active");
+            RegisterTokenToServer(fcmurl, userInfo);
             RegisterSubscriptTopics();
         }
 
@@ -160,6 +161,8 @@ namespace ZaldeVik.Util
             countryTopics.Add(NativeManager.GetCountryCodeFromNative());    //국가
 
 
+            StringBuilder output = new StringBuilder();
+
             // Current subscribed topic
             var sub_output = PlayerPrefs.GetString("subscriptedTopics", null);
 
@@ -171,9 +174,10 @@ namespace ZaldeVik.Util
                 var subcriptedTopics = sub_output.Replace(baseTopicKey, string.Empty).Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var topic in subcriptedTopics)
                 {
-                    // A saved topic that is still wanted is taken off the subscribe lists. Any
-                    // other saved topic means the language or country changed, and it is queued to
-                    // unsubscribe.
+                    // Every saved topic is written back; one that is still wanted is taken off the
+                    // subscribe lists. Any other saved topic means the language or country changed,
+                    // and it is queued to unsubscribe (and dropped from the saved list below).
+                    output.Append(baseTopicKey + topic + "|");
                     if (String.Equals(topic, "all"))
                     {
                         registerTopics.Remove(topic);
@@ -197,7 +201,6 @@ namespace ZaldeVik.Util
             // equal to the length.
             Task[] temp = new Task[registerTopics.Count + languageTopics.Count + countryTopics.Count + unsubscribeTopics.Count];
             int cnt = 0;
-            StringBuilder output = new StringBuilder();
             foreach (var topic in registerTopics)
             {
                 output.Append("ss_topic_" + topic + "|");
@@ -217,9 +220,6 @@ namespace ZaldeVik.Util
                 cnt++;
             }
 
-            // Topics dropped from the subscribe lists earlier were never appended to output, so
-            // they leave the saved list. That means the next sync subscribes to them again and
-            // they must be written back.
             foreach (var topic in unsubscribeTopics)
             {
                 temp[cnt] = FirebaseMessaging.UnsubscribeAsync("ss_topic_" + topic);
