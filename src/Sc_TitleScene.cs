@@ -40,15 +40,15 @@ public class Sc_TitleScene : MonoBehaviour
         int[] arrHeight = new int[] { 640, 640, 1536, 1536, 1536 };
         int nWHRate = 0;
 
-        // Integer division: any screen at least as wide as tall uses the last pair. Only portrait
+        // Integer division: a screen at least twice as wide as tall uses the last pair. Other
         // screens use the width search.
-        if (nWidth / nHeight >= 1)
+        if (nWidth / nHeight >= 2)
         {
             nWHRate = 4;
         }
         else
         {
-            // Portrait widths of 960 or less keep index 0; widths above 3326 keep index 4.
+            // Widths of 960 or less keep index 0; widths above 3326 keep index 4.
             if (arrWidth[0] < nWidth)
             {
                 nWHRate = 4;
