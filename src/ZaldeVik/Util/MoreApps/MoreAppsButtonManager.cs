@@ -45,10 +45,7 @@ namespace ZaldeVik.Util.MoreApps
 			{
 				yield return GetIconList();
 			}
-			else
-			{
-				iconImage.sprite = PatchDataManager.LoadImage(PatchDataManager.GetLocalFilePath(MoreAppsDataManager.localFolderPath, useableList[Random.Range(0, useableList.Count)].url));
-			}
+			iconImage.sprite = PatchDataManager.LoadImage(PatchDataManager.GetLocalFilePath(MoreAppsDataManager.localFolderPath, useableList[Random.Range(0, useableList.Count)].url));
 
 			if (iconButton != null)
 			{
