@@ -295,7 +295,6 @@ namespace ZaldeVik.Util.MoreApps
 					Application.OpenURL(string.Format("https://play.google.com/store/apps/details?id={0}", bannerData.stordId));
 				}
 			}
-			StartCoroutine(LogSender.SendEventLog("moreapps_btn"));
 		}
 	}
 }
