@@ -157,12 +157,23 @@ namespace UnityEngine
             {
                 ToRectTransform(go);
             }
+            Component c = Construct(go, type);
+            AttachComponent(go, c);
+            if (!go.isAsset && go.activeInHierarchy)
+            {
+                Awaken(c);
+            }
+            return c;
+        }
+
+        /// <summary>Runs the component's constructor (non-public ones too) with its object known.</summary>
+        private static Component Construct(GameObject go, Type type)
+        {
             GameObject previous = constructingFor;
             constructingFor = go;
-            Component c;
             try
             {
-                c = (Component)Activator.CreateInstance(type, true);
+                return (Component)Activator.CreateInstance(type, true);
             }
             catch (TargetInvocationException e)
             {
@@ -172,12 +183,6 @@ namespace UnityEngine
             {
                 constructingFor = previous;
             }
-            AttachComponent(go, c);
-            if (!go.isAsset && go.activeInHierarchy)
-            {
-                Awaken(c);
-            }
-            return c;
         }
 
         internal static void ToRectTransform(GameObject go)
@@ -325,18 +330,7 @@ namespace UnityEngine
             }
             foreach (Component c in go.components.ToArray())
             {
-                if (c is MonoBehaviour mb)
-                {
-                    StopAllCoroutines(mb);
-                    if (awakened.Contains(mb))
-                    {
-                        Call(mb, "OnDestroy");
-                    }
-                }
-                c.OnEngineDestroy();
-                c.destroyed = true;
-                awakened.Remove(c);
-                started.Remove(c);
+                Retire(c);
             }
             Transform parent = go.transformRef.parentRef;
             if (parent != null)
@@ -353,6 +347,13 @@ namespace UnityEngine
             {
                 return;
             }
+            Retire(c);
+            c.gameObject.components.Remove(c);
+        }
+
+        /// <summary>Stops the component's coroutines, sends OnDestroy if it woke, and marks it destroyed.</summary>
+        private static void Retire(Component c)
+        {
             if (c is MonoBehaviour mb)
             {
                 StopAllCoroutines(mb);
@@ -363,7 +364,6 @@ namespace UnityEngine
             }
             c.OnEngineDestroy();
             c.destroyed = true;
-            c.gameObject.components.Remove(c);
             awakened.Remove(c);
             started.Remove(c);
         }
@@ -445,17 +445,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                GameObject previous = constructingFor;
-                constructingFor = go;
-                Component copy;
-                try
-                {
-                    copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                }
-                finally
-                {
-                    constructingFor = previous;
-                }
+                Component copy = Construct(go, c.GetType());
                 AttachComponent(go, copy);
                 if (c is Behaviour b)
                 {
