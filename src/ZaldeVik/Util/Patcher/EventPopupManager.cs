@@ -180,7 +180,7 @@ namespace ZaldeVik.Util.Patcher
                     if(conditionObject.TryGetValue("paid", out JToken paid))
                     {
                         if (isPaid && paid.ToString() == "free") continue;
-                        if (isPaid && paid.ToString() == "paid") continue;
+                        if (!isPaid && paid.ToString() == "paid") continue;
                     }
 
                     if (conditionObject.TryGetValue("installed", out JToken installed))
@@ -341,7 +341,6 @@ namespace ZaldeVik.Util.Patcher
                                         Application.OpenURL(urlJt.ToString());
                                     }
                                     Debug.Log(urlJt.ToString());
-                                    Application.OpenURL(urlJt.ToString());
 
                                 };
                             }
@@ -536,7 +535,6 @@ namespace ZaldeVik.Util.Patcher
                         Debug.LogError($"Expose Type Error : {exposeType}(은)는 지원하지 않는 키값입니다."); continue;
                 }
 
-                m_eventHistroyList[i].nextTime = DateTime.Now.AddHours(1);
                 break;
             }
 
