@@ -19,11 +19,11 @@ public class HomeTests
 
     static string Dir { get { return Path.Combine(Application.persistentDataPath, "my_app_data"); } }
 
-    static GameObject Home(bool newInstall = true, string lang = null, string events = null)
+    static GameObject Home(bool newInstall = true, string lang = null, string events = null, string proxy = null)
     {
         Play.NewRun(Scenes.Home, () =>
         {
-            Host.Setting("STANDIN_NETWORK", "none");
+            Host.Setting(proxy == null ? "STANDIN_NETWORK" : "HTTP_PROXY", proxy ?? "none");
             Host.Setting("STANDIN_LANGUAGE", lang);
             if (events != null)
             {
@@ -154,9 +154,9 @@ public class HomeTests
         File.WriteAllText(Path.Combine(Dir, "version_data.json"), "{\"event\":[" + events + "]}");
     }
 
-    static string Ev(string id, string more = "", string type = "times", int value = 1, string dates = Now)
+    static string Ev(string id, string more = "", string type = "times", int value = 1, string dates = Now, string dialog = null)
     {
-        return "{\"event_id\":\"" + id + "\"," + dates + ",\"expose\":{\"type\":\"" + type + "\",\"value\":" + value + "},\"dialog\":{\"type\":\"alert\",\"title\":\"" + id + "\"}" + more + "}";
+        return "{\"event_id\":\"" + id + "\"," + dates + ",\"expose\":{\"type\":\"" + type + "\",\"value\":" + value + "},\"dialog\":" + (dialog ?? "{\"type\":\"alert\",\"title\":\"" + id + "\"}") + more + "}";
     }
 
     static JToken[] History() { return JObject.Parse(File.ReadAllText(Path.Combine(Dir, "event_history.json")))["event_history"].ToArray(); }
@@ -177,6 +177,33 @@ public class HomeTests
         string[] d = Host.Dialog;
         if (d != null) Host.Answer(ok);
         return d?[0];
+    }
+
+    [Fact]
+    public void DueEventShowsOncePerRunAsAlertOrServedImageAndOkFollowsItsLink()
+    {
+        using ServerFixture server = new ServerFixture();
+        string png = Path.Combine(server.dir, "content", "img.example", "e.png");
+        Directory.CreateDirectory(Path.GetDirectoryName(png));
+        File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+        Home(events: string.Join(",", Ev("a", ",\"url\":\"http://www.example/a\""),
+            Ev("b", ",\"url\":\"http://www.example/api?action=purchaseopen\"", dialog: "{\"type\":\"image\",\"image\":{\"url\":\"http://img.example/e.png\"},\"ok_rect\":[0,0,1,1],\"close_rect\":[0,0,1,1]}")), proxy: server.proxy);
+        Host.Seconds(0.6f);
+        Assert.Equal("a", Host.Dialog[0]);
+        Host.Answer(true);
+        Assert.Equal(new[] { "http://www.example/a" }, Host.OpenedUrls);
+        Assert.Equal(new[] { 0, 1 }, History().Select(h => (int)h["expose_value"]));
+        Go(Scenes.Home);
+        Host.Seconds(1f);
+        Assert.True(Host.Dialog == null && GameObject.Find("PopupCanvas") == null);
+
+        Home(false, proxy: server.proxy);
+        Assert.True(Host.RunUntil(() => GameObject.Find("PopupCanvas") != null, 5f));
+        Host.Click(GameObject.Find("ok"));
+        Assert.True(Play.UntilOpen("PopupBuy", 1f));
+        Assert.True(GameObject.Find("PopupCanvas") == null);
+        Assert.Empty(Host.OpenedUrls);
+        Assert.Equal(new[] { 0, 0 }, History().Select(h => (int)h["expose_value"]));
     }
 
     [Fact]
