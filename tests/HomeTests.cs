@@ -167,6 +167,13 @@ public class HomeTests
         return (DateTime.ParseExact(next, "yyyyMMddHHmmss", CultureInfo.InvariantCulture) - DateTime.Now).TotalHours;
     }
 
+    /// <summary>Time passes: every event is due again.</summary>
+    static void Later()
+    {
+        string file = Path.Combine(Dir, "event_history.json");
+        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "\"next_time\": \"\\d+\"", "\"next_time\": \"20000101000000\""));
+    }
+
     /// <summary>A new run of the app that reaches ShowEventPopup; answers its dialog and returns its title.</summary>
     static string Show(bool ok = true)
     {
@@ -237,13 +244,12 @@ public class HomeTests
         Assert.Equal("p", Show());
         Assert.InRange(Hours("p"), 2.98, 3.0);
         Assert.Null(Show());
-        string file = Path.Combine(Dir, "event_history.json");
-        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "\"next_time\": \"\\d+\"", "\"next_time\": \"20000101000000\""));
+        Later();
         Assert.Equal("t", Show());
         Assert.Equal("u", Show());
         Assert.Equal("p", Show());
         Assert.Null(Show());
-        File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "\"next_time\": \"\\d+\"", "\"next_time\": \"20000101000000\""));
+        Later();
         Assert.Equal("p", Show());
         Assert.Equal(new[] { 0, 0, 3 }, History().Select(h => (int)h["expose_value"]));
     }
