@@ -66,6 +66,7 @@ public class Sc_SceneManager : MonoBehaviour
     private void Awake()
     {
         inputManager = gameObject.AddComponent<Sc_InputManager>();
+        downloadManager = gameObject.AddComponent<Sc_DownloadManager>();
 
         nLanguage = PlayerPrefs.HasKey("Lang") ? PlayerPrefs.GetInt("Lang") : GetDeviceLanguage();
 

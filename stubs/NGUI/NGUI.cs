@@ -206,13 +206,27 @@ public class UISlider : MonoBehaviour
 {
     private float mValue;
 
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    /// <summary>Set as a drag of the thumb sets it; a changed value runs onChange.</summary>
     public float value
     {
         get { return mValue; }
-        set { mValue = Mathf.Clamp01(value); }
+        set { Set(value, true); }
     }
 
-    public void Set(float value, bool notify) { this.value = value; }
+    public void Set(float value, bool notify)
+    {
+        value = Mathf.Clamp01(value);
+        if (value != mValue)
+        {
+            mValue = value;
+            if (notify)
+            {
+                EventDelegate.Execute(onChange);
+            }
+        }
+    }
 }
 
 public class UIPanel : MonoBehaviour
