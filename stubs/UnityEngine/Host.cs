@@ -172,6 +172,7 @@ namespace StandIn
 
         /// <summary>Lifts finger 0 at a screen point it moved to in the same frame (a flick).</summary>
         public static void Up(Vector2 screen) { Touch(TouchPhase.Ended, screen); }
+
         public static void Cancel() { Touch(TouchPhase.Canceled, Input.touch.position); }
 
         public static void Tap(Vector2 screen)
