@@ -109,7 +109,6 @@ namespace UnityEngine
         }
 
         public void SetInteger(string name, int value) { integers[name] = value; }
-        public int GetInteger(string name) { return integers.TryGetValue(name, out int v) ? v : 0; }
 
         internal override void OnEngineFrame()
         {

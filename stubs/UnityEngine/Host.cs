@@ -64,14 +64,18 @@ namespace StandIn
         /// <summary>Every static field of the scripts and the stand-ins with its value at start.</summary>
         private static List<KeyValuePair<FieldInfo, object>> statics;
 
-        /// <summary>A start value again: a new empty object in place of a collection or similar.</summary>
+        /// <summary>A start value again: a new empty collection in place of a collection, no engine object.</summary>
         private static object Fresh(object start)
         {
-            if (start == null || start is string || start is Delegate || start.GetType().IsValueType || start.GetType().GetConstructor(Type.EmptyTypes) == null)
+            if (start is UnityEngine.Object)
             {
-                return start;
+                return null;
             }
-            return Activator.CreateInstance(start.GetType());
+            if (start is System.Collections.ICollection && start.GetType().GetConstructor(Type.EmptyTypes) != null)
+            {
+                return Activator.CreateInstance(start.GetType());
+            }
+            return start;
         }
 
         /// <summary>The project's scripts, loaded by name as Unity loads the game's assembly.</summary>
