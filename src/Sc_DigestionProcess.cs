@@ -250,9 +250,10 @@ public class Sc_DigestionProcess : Sc_BaseFW
         }
         guideObj.SetActive(false);
 
-        // The state is set to Normal again here so the game is in Normal even if the guide loop
-        // ran all four sweeps with no touch.
-        sceneState = SceneState.Normal;
+        // A guide loop that ran all four sweeps with no touch leaves the state in Ready; it moves
+        // on to Normal here. A touch has already moved it on, maybe past Normal.
+        if (sceneState == SceneState.Ready)
+            sceneState = SceneState.Normal;
     }
 
     private IEnumerator AniCorToggle(Vector3 pos)

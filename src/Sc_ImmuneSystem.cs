@@ -152,6 +152,8 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
         player.SetActive(false);
         playerAttack.SetActive(true);
+        if (toggleCor != null)
+            StopCoroutine(toggleCor);
         StartCoroutine(toggleCor = AniCorToggle(turnBackTrans.localScale));
     }
 
@@ -392,6 +394,8 @@ public class Sc_ImmuneSystem : Sc_BaseFW
     {
         WaitForEndOfFrame wait = new WaitForEndOfFrame();
         GameObject.FindWithTag("Player").GetComponent<Collider2D>().enabled = false;
+        StopCoroutine(toggleCor);
+        dragObj.transform.localScale = turnBackTrans.localScale;
         dragObj = null;
         isPunch = false;
 

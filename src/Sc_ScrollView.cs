@@ -54,6 +54,7 @@ public class Sc_ScrollView : MonoBehaviour
         if (scrollCor != null)
         {
             StopCoroutine(scrollCor);
+            isSpring = false;
             scrollCor = null;
         }
 
@@ -65,6 +66,7 @@ public class Sc_ScrollView : MonoBehaviour
         if (scrollCor != null)
         {
             StopCoroutine(scrollCor);
+            isSpring = false;
         }
 
         scrollCor = ScrollCorVelocity(GetTouchDeltaY());
@@ -129,6 +131,7 @@ public class Sc_ScrollView : MonoBehaviour
         if (scrollCor != null)
         {
             StopCoroutine(scrollCor);
+            isSpring = false;
             scrollCor = null;
         }
 

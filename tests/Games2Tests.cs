@@ -159,10 +159,10 @@ public class Games2Tests
         Assert.Equal(3.5f, tray.transform.position.y, 3);
         Host.Move(At(6f, 3f));
         Host.Up(At(6f, 4f));
+        Host.Down(At(6f, -3f));
         Assert.True(Host.RunUntil(scroll.IsSpring, 1f));
-        Host.Tap(Play.At(bones[1]));
-        Assert.False(picked.activeSelf);
-        Assert.True(Host.RunUntil(() => !scroll.IsSpring(), 1f));
+        Host.Move(At(6f, -2.5f));
+        Host.Up();
         Assert.Equal(5f, tray.transform.position.y, 3);
 
         Place(1, 1);
@@ -171,6 +171,8 @@ public class Games2Tests
         Assert.False(slots[1].activeSelf || picked.activeSelf);
         Assert.Equal(tray.transform.position.y - 2f, slots[2].transform.position.y, 3);
         Assert.True(scroll.IsSpring());
+        Host.Tap(Play.At(bones[0]));
+        Assert.False(picked.activeSelf);
         Assert.True(Host.RunUntil(() => !scroll.IsSpring(), 1f));
         Assert.Equal(3f, tray.transform.position.y, 3);
 

@@ -127,7 +127,6 @@ public class Games3Tests
         Play.NewRun("DigestionGame", () => o = Digestion());
         Host.Seconds(1f);
         Host.Tap(Play.At(o[3]));
-        Host.Seconds(1f);
         return o;
     }
 
@@ -203,6 +202,7 @@ public class Games3Tests
             Host.Seconds(0.8f);
         }
         Assert.True(Play.UntilOpen("PopupStamp"));
+        Assert.Equal(Vector3.one, o[9].transform.localScale);
     }
 
     [Fact]
@@ -221,7 +221,11 @@ public class Games3Tests
         Host.Down(Play.At(hero));
         Host.Frame(5);
         Assert.True(punch.activeSelf && hero.transform.localScale.x > 1.01f);
+        Host.Cancel();
+        Host.Down(Play.At(hero));
+        Host.Frame(5);
         Host.Up();
+        Host.Frame(5);
         Assert.True(!punch.activeSelf && hero.transform.localScale == Vector3.one);
     }
 }
