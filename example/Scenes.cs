@@ -177,7 +177,7 @@ namespace Example
             return root;
         }
 
-        /// <summary>A popup with a CloseButton that has its sound, and five language variants.</summary>
+        /// <summary>A popup with a CloseButton that has its sound, and five language variants, the Korean one shown.</summary>
         private static GameObject Popup(string name, GameObject ui, string variantButton)
         {
             GameObject popup = Obj(name, ui);
@@ -186,6 +186,7 @@ namespace Example
             foreach (string language in Languages)
             {
                 GameObject variant = Obj(language, group);
+                variant.SetActive(language == "Korea");
                 if (variantButton != null)
                 {
                     Button(variantButton, variant);

@@ -306,6 +306,7 @@ public class Sc_SceneManager : MonoBehaviour
 
     public void JumpToQRScene()
     {
+        Sc_PopupController.Instance.ClosePopupByName("PopupInfo");
         MoveScene(strQRScene);
     }
 

@@ -32,6 +32,9 @@ public class PopupTests
     internal static GameObject Variant(string popup, string button) =>
         Find(Popups.GetPopupObj(popup), "LanguageGroup", new[] { "English", "Korea", "China", "Japan", "Spain" }[Sc_SceneManager.Instance.GetLanguage()], button);
 
+    static string[] Shown(string popup) =>
+        Popups.GetPopupObj(popup).transform.Find("LanguageGroup").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
+
     static bool Playing(int clip) => GameObject.Find("PopupSoundManager").GetComponents<AudioSource>().Any(a => a.isPlaying && a.clip.name == "PopupSoundManager_" + clip);
 
     static GameObject Gate(params string[] path) => Find(KidsLock.instance.gameObject, new[] { "Images" }.Concat(path).ToArray());
@@ -76,12 +79,12 @@ public class PopupTests
     [Fact]
     public void LanguageButtonSwitchesEveryPopupStoresTheLanguageAndRetitlesHome()
     {
-        Home();
+        Play.NewRun(Scenes.Home, () => { Host.Setting("STANDIN_LANGUAGE", "Spanish"); Scenes.BuildHome(); });
+        Assert.Equal(new[] { "Spain" }, Shown("PopupInfo"));
         Host.Click(Find(GameObject.Find("LanguageButtonGroup"), "Korea"));
         foreach (string popup in new[] { "PopupInfo", "PopupBuy", "PopupPrize" })
         {
-            Transform group = Popups.GetPopupObj(popup).transform.Find("LanguageGroup");
-            Assert.Equal(new[] { false, true }, new[] { group.GetChild(0).gameObject.activeSelf, group.GetChild(1).gameObject.activeSelf });
+            Assert.Equal(new[] { "Korea" }, Shown(popup));
         }
         Assert.Equal(1, PlayerPrefs.GetInt("Lang"));
         Assert.Equal("main_title_ko", GameObject.Find("TitleName").GetComponent<UISprite>().spriteName);

@@ -17,10 +17,14 @@ public class QRTests
 
     static Sc_PopupController Popups { get { return Sc_PopupController.Instance; } }
 
+    /// <summary>Home, the info button, then the info popup's QR button, as the player goes.</summary>
     static void Run()
     {
-        Play.NewRun("QRScene", () =>
+        PopupTests.Home();
+        Host.RunStartupMethods();
+        SceneManager.sceneLoaded += (s, mode) =>
         {
+            if (s.name != "QRScene") return;
             GameObject fw = BaseScene("QRScene", 0);
             box = Obj("MessageBox");
             qr = Obj("QRController").Add<QRCodeDecodeController>();
@@ -31,9 +35,10 @@ public class QRTests
             {
                 Button(m, m == "CloseMessageBox" ? box : null).GetComponent<UIButton>().onClick.Add(new EventDelegate(scene, m));
             }
-        });
-        SceneManager.sceneLoaded += (s, mode) => { if (s.name == Scenes.Loading) Scenes.BuildLoading(); };
-        Host.RunStartupMethods();
+        };
+        Host.Click(GameObject.Find("InfoButton"));
+        Host.Click(PopupTests.Find(Popups.GetPopupObj("PopupInfo"), "QRBtn"));
+        Assert.True(Host.RunUntil(() => Host.ActiveScene == "QRScene", 5f));
         Host.Frame();
     }
 
