@@ -83,11 +83,11 @@ public class LogTests : ServerFixture
     [Fact]
     public void PushRegistersTheDeviceAndSubscribesToAllItsLanguageAndCountry()
     {
-        PushRun(true, "English", 1);
-        Assert.Equal(new[] { "fcm", "mybody_android_googlemarket", "fcm-standin-device-0001", "en", "us", "active" },
+        PushRun(true, "Italian", 1);
+        Assert.Equal(new[] { "fcm", "mybody_android_googlemarket", "fcm-standin-device-0001", "it", "us", "active" },
             Values(JObject.Parse(Posts(Push)[0]), "method", "appname", "devicetoken", "language", "country", "status"));
-        Assert.Equal(new[] { "+ss_topic_all", "+ss_topic_en", "+ss_topic_US" }, Host.Topics);
-        Assert.Equal("ss_topic_all|ss_topic_en|ss_topic_US|", PlayerPrefs.GetString("subscriptedTopics", ""));
+        Assert.Equal(new[] { "+ss_topic_all", "+ss_topic_it", "+ss_topic_US" }, Host.Topics);
+        Assert.Equal("ss_topic_all|ss_topic_it|ss_topic_US|", PlayerPrefs.GetString("subscriptedTopics", ""));
     }
 
     [Fact]

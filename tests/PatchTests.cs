@@ -34,7 +34,11 @@ public class ServerFixture : IDisposable
 
     public void Up() { proxy = Server.StandInServer.Start(Path.Combine(dir, "content"), Path.Combine(dir, "record")); }
 
-    public void Dispose() { Server.StandInServer.Stop(); }
+    public void Dispose()
+    {
+        Server.StandInServer.Stop();
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+    }
 
     public void Serve(string path, string text)
     {

@@ -53,7 +53,8 @@ public class SmallPartsTests
     public void LanguageButtonAndDropdownSwitchTheI2Language()
     {
         Host.Reset();
-        Host.Setting("STANDIN_LANGUAGE", "Japanese");
+        Host.Setting("STANDIN_LANGUAGE", "ChineseSimplified");
+        Assert.Equal("取消", LocalizationManager.GetTranslation("alert_button_cancel"));
         GameObject button = Obj("Korean");
         SetLanguage set = button.Add<SetLanguage>();
         set._Language = "Korean";

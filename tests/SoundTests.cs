@@ -107,10 +107,12 @@ public class SoundTests
         ctrl.PlayAudio(15);
         Assert.True(Src(popup, "PopupSoundManager_15").isPlaying);
         ctrl.PlayBGM();
+        Host.Seconds(0.5f);
         Assert.True(ctrl.isPlayBGM());
         ctrl.PauseBGM();
         Assert.False(ctrl.isPlayBGM());
         ctrl.PlayBGM();
+        Assert.True(Sc_MainBGM.Instance.GetComponent<AudioSource>().time >= 0.5f);
         ctrl.StopBGM();
         Assert.False(Sc_MainBGM.Instance.IsPlayBGM());
     }

@@ -25,7 +25,8 @@ namespace I2.Loc
                 if (current == null)
                 {
                     List<string> all = GetAllLanguages(true);
-                    string device = Application.systemLanguage.ToString();
+                    // A ChineseSimplified or ChineseTraditional phone follows the Chinese terms.
+                    string device = Application.systemLanguage.ToString().Replace("Simplified", string.Empty).Replace("Traditional", string.Empty);
                     current = all.Contains(device) ? device : (all.Count > 0 ? all[0] : string.Empty);
                 }
                 return current;

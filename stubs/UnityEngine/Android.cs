@@ -40,21 +40,17 @@ namespace UnityEngine
             return false;
         }
 
+        /// <summary>Locale.getLanguage's codes in SystemLanguage order (Android's old iw and in for Hebrew and Indonesian); Unknown says en.</summary>
+        private static readonly string[] languageCodes =
+        {
+            "af", "ar", "eu", "be", "bg", "ca", "zh", "cs", "da", "nl", "en", "et", "fo", "fi", "fr", "de", "el", "iw", "hu", "is",
+            "in", "it", "ja", "ko", "lv", "lt", "nb", "pl", "pt", "ro", "ru", "sr", "sk", "sl", "es", "sv", "th", "tr",
+            "uk", "vi", "zh", "zh", "en",
+        };
+
         private static string LanguageCode()
         {
-            switch (Application.systemLanguage)
-            {
-                case SystemLanguage.Korean: return "ko";
-                case SystemLanguage.Japanese: return "ja";
-                case SystemLanguage.Chinese:
-                case SystemLanguage.ChineseSimplified:
-                case SystemLanguage.ChineseTraditional: return "zh";
-                case SystemLanguage.Spanish: return "es";
-                case SystemLanguage.French: return "fr";
-                case SystemLanguage.German: return "de";
-                case SystemLanguage.Russian: return "ru";
-                default: return "en";
-            }
+            return languageCodes[(int)Application.systemLanguage];
         }
 
         private object Invoke(string member, object[] args)

@@ -170,15 +170,19 @@ namespace UnityEngine
         public bool isPlaying { get { return playing && !paused; } }
         public float time { get { return playTime; } }
 
+        /// <summary>Plays from the start, or goes on with a paused sound from where it stopped.</summary>
         public void Play()
         {
             if (clip == null)
             {
                 return;
             }
+            if (!paused)
+            {
+                playTime = 0f;
+            }
             playing = true;
             paused = false;
-            playTime = 0f;
         }
 
         public void Pause() { paused = true; }

@@ -5,6 +5,7 @@
 // phone (log, opened URLs, launched apps, quit).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 
@@ -14,12 +15,17 @@ namespace StandIn
     {
         /// <summary>
         /// Starts a new run, as a new process would: every object goes, the static state of the
-        /// scripts and the stand-ins starts again. A new install also gets a new data folder; else
+        /// scripts and the stand-ins starts again. A new install also gets a new data folder (the
+        /// one the stand-in made for the run before is removed); else
         /// the data folder and the saved PlayerPrefs stay.
         /// </summary>
         public static void Reset(bool newInstall = true)
         {
             string dataPath = newInstall ? null : Device.dataPath;
+            if (newInstall && Device.dataPath != null && Device.dataPath != Device.Get("STANDIN_DATA", null))
+            {
+                Directory.Delete(Device.dataPath, true);
+            }
             if (!newInstall && Device.dataPath != null)
             {
                 PlayerPrefs.Save();
