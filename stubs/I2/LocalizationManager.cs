@@ -2,6 +2,7 @@
 // ("I2Languages": a header row "Key,<language>,...", then one row per term). The current language
 // starts as the device language when the terms have it, else the first one.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace I2.Loc
@@ -47,50 +48,18 @@ namespace I2.Loc
             }
             LanguageSourceData source = new LanguageSourceData();
             string[] lines = csv.text.Replace("\r", "").Split('\n');
-            source.languages.AddRange(Split(lines[0]).GetRange(1, Split(lines[0]).Count - 1));
+            source.languages.AddRange(lines[0].Split(',').Skip(1));
             for (int i = 1; i < lines.Length; i++)
             {
                 if (lines[i].Length == 0)
                 {
                     continue;
                 }
-                List<string> cells = Split(lines[i]);
-                source.terms[cells[0]] = cells.GetRange(1, cells.Count - 1).ToArray();
+                string[] cells = lines[i].Split(',');
+                source.terms[cells[0]] = cells.Skip(1).ToArray();
             }
             Sources.Add(source);
             return true;
-        }
-
-        /// <summary>One CSV row; quoted cells may hold commas and doubled quotes.</summary>
-        private static List<string> Split(string line)
-        {
-            List<string> cells = new List<string>();
-            System.Text.StringBuilder cell = new System.Text.StringBuilder();
-            bool quoted = false;
-            for (int i = 0; i < line.Length; i++)
-            {
-                char c = line[i];
-                if (quoted && c == '"' && i + 1 < line.Length && line[i + 1] == '"')
-                {
-                    cell.Append('"');
-                    i++;
-                }
-                else if (c == '"')
-                {
-                    quoted = !quoted;
-                }
-                else if (c == ',' && !quoted)
-                {
-                    cells.Add(cell.ToString());
-                    cell.Clear();
-                }
-                else
-                {
-                    cell.Append(c);
-                }
-            }
-            cells.Add(cell.ToString());
-            return cells;
         }
 
         public static bool HasLanguage(string language) { return GetAllLanguages(true).Contains(language); }

@@ -127,8 +127,6 @@ public class InvEquipment : MonoBehaviour
 
 public class UIItemStorage : MonoBehaviour
 {
-    public int maxItemCount = 8;
-
     private List<InvGameItem> items = new List<InvGameItem>();
 
     public InvGameItem GetItem(int slot)
@@ -136,13 +134,9 @@ public class UIItemStorage : MonoBehaviour
         return slot >= 0 && slot < items.Count ? items[slot] : null;
     }
 
-    /// <summary>Puts the item in the slot and returns what was there; past the storage's size the item is handed back.</summary>
+    /// <summary>Puts the item in the slot and returns what was there.</summary>
     public InvGameItem Replace(int slot, InvGameItem item)
     {
-        if (slot < 0 || slot >= maxItemCount)
-        {
-            return item;
-        }
         while (items.Count <= slot)
         {
             items.Add(null);

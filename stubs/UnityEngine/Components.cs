@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         public static Camera main
@@ -74,8 +73,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        /// <summary>The state that plays before any Play; set by the scene.</summary>
-        public string defaultState = "";
         /// <summary>State lengths in seconds set by the scene; a state not listed lasts 1 s.</summary>
         public Dictionary<string, float> stateLengths = new Dictionary<string, float>();
         [NonSerialized] private string state;
@@ -84,7 +81,7 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
 
-        private string State { get { return state ?? defaultState; } }
+        private string State { get { return state ?? string.Empty; } }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -346,7 +343,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public bool isTrigger;
-        public Vector2 offset;
 
         internal virtual bool Contains(Vector2 p) { return false; }
         internal virtual void Bounds(out Vector2 min, out Vector2 max) { min = max = Vector2.zero; }
@@ -359,7 +355,7 @@ namespace UnityEngine
         internal override void Bounds(out Vector2 min, out Vector2 max)
         {
             Vector3 s = transform.lossyScale;
-            Vector2 center = transform.TransformPoint(offset);
+            Vector2 center = transform.position;
             Vector2 half = new Vector2(Math.Abs(size.x * s.x) / 2f, Math.Abs(size.y * s.y) / 2f);
             min = center - half;
             max = center + half;
@@ -370,31 +366,6 @@ namespace UnityEngine
             Bounds(out Vector2 min, out Vector2 max);
             return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y;
         }
-    }
-
-    public sealed class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-
-        internal float WorldRadius
-        {
-            get
-            {
-                Vector3 s = transform.lossyScale;
-                return radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
-            }
-        }
-
-        internal Vector2 Center { get { return transform.TransformPoint(offset); } }
-
-        internal override void Bounds(out Vector2 min, out Vector2 max)
-        {
-            float r = WorldRadius;
-            min = Center - new Vector2(r, r);
-            max = Center + new Vector2(r, r);
-        }
-
-        internal override bool Contains(Vector2 p) { return Vector2.Distance(p, Center) <= WorldRadius; }
     }
 
     public struct RaycastHit2D
@@ -458,19 +429,6 @@ namespace UnityEngine
 
         private static bool Overlap(Collider2D a, Collider2D b)
         {
-            if (a is CircleCollider2D ca && b is CircleCollider2D cb)
-            {
-                return Vector2.Distance(ca.Center, cb.Center) <= ca.WorldRadius + cb.WorldRadius;
-            }
-            if (a is CircleCollider2D || b is CircleCollider2D)
-            {
-                CircleCollider2D circle = (a as CircleCollider2D) ?? (CircleCollider2D)b;
-                Collider2D box = circle == a ? b : a;
-                box.Bounds(out Vector2 bmin, out Vector2 bmax);
-                Vector2 c = circle.Center;
-                Vector2 nearest = new Vector2(Mathf.Clamp(c.x, bmin.x, bmax.x), Mathf.Clamp(c.y, bmin.y, bmax.y));
-                return Vector2.Distance(c, nearest) <= circle.WorldRadius;
-            }
             a.Bounds(out Vector2 amin, out Vector2 amax);
             b.Bounds(out Vector2 min, out Vector2 max);
             return amin.x <= max.x && amax.x >= min.x && amin.y <= max.y && amax.y >= min.y;

@@ -113,16 +113,13 @@ namespace UnityEngine
             return true;
         }
 
-        internal static void SendMessage(GameObject go, string name, object value)
+        internal static void SendMessage(GameObject go, string name)
         {
             foreach (Component c in go.components.ToArray())
             {
                 if (c is MonoBehaviour && !c.destroyed)
                 {
-                    if (value == null || !Call(c, name, value))
-                    {
-                        Call(c, name);
-                    }
+                    Call(c, name);
                 }
             }
         }
@@ -254,7 +251,7 @@ namespace UnityEngine
                 return;
             }
             List<GameObject> subtree = new List<GameObject>();
-            CollectActive(go, subtree, now);
+            CollectActive(go, subtree);
             foreach (GameObject g in subtree)
             {
                 foreach (Component c in g.components.ToArray())
@@ -278,14 +275,14 @@ namespace UnityEngine
             }
         }
 
-        private static void CollectActive(GameObject go, List<GameObject> list, bool includeSelfAlways)
+        private static void CollectActive(GameObject go, List<GameObject> list)
         {
             list.Add(go);
             foreach (Transform child in go.transformRef.children.ToArray())
             {
                 if (child.gameObject.activeFlag)
                 {
-                    CollectActive(child.gameObject, list, includeSelfAlways);
+                    CollectActive(child.gameObject, list);
                 }
             }
         }
@@ -411,7 +408,7 @@ namespace UnityEngine
             if (clone.activeInHierarchy)
             {
                 List<GameObject> subtree = new List<GameObject>();
-                CollectActive(clone, subtree, true);
+                CollectActive(clone, subtree);
                 foreach (GameObject g in subtree)
                 {
                     foreach (Component c in g.components.ToArray())

@@ -207,7 +207,7 @@ namespace StandIn
             UnityEngine.UI.Button ui = button.GetComponent<UnityEngine.UI.Button>();
             if (ui != null)
             {
-                if (ui.interactable && ui.enabled)
+                if (ui.enabled)
                 {
                     ui.onClick.Invoke();
                 }

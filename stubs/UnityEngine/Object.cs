@@ -182,8 +182,7 @@ namespace UnityEngine
 
         public void SetActive(bool value) { Engine.SetActive(this, value); }
 
-        public void SendMessage(string methodName) { Engine.SendMessage(this, methodName, null); }
-        public void SendMessage(string methodName, object value) { Engine.SendMessage(this, methodName, value); }
+        public void SendMessage(string methodName) { Engine.SendMessage(this, methodName); }
 
         public static GameObject Find(string name)
         {
@@ -238,10 +237,8 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) { return owner.tag == tag; }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-        public void SendMessage(string methodName) { Engine.SendMessage(owner, methodName, null); }
-        public void SendMessage(string methodName, object value) { Engine.SendMessage(owner, methodName, value); }
+        public void SendMessage(string methodName) { Engine.SendMessage(owner, methodName); }
     }
 
     public class Behaviour : Component

@@ -257,7 +257,6 @@ namespace UnityEngine
     public struct Touch
     {
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -295,7 +294,6 @@ namespace UnityEngine
                 else
                 {
                     touch.phase = TouchPhase.Stationary;
-                    touch.deltaPosition = Vector2.zero;
                 }
             }
             keys = nextKeys;
@@ -309,8 +307,7 @@ namespace UnityEngine
 
         internal static void Queue(TouchPhase phase, Vector2 position)
         {
-            Vector2 from = touching ? touch.position : position;
-            nextTouch = new Touch { position = position, phase = phase, deltaPosition = position - from };
+            nextTouch = new Touch { position = position, phase = phase };
         }
     }
 

@@ -2,7 +2,7 @@
 // background and polled by the scripts' coroutines; the frame a request is sent in waits for its
 // answer (so runs repeat exactly), and completion is reported on the frame loop. The
 // setting HTTP_PROXY points the scripts' fixed hosts at the servers stand-in; with the phone's
-// network off (STANDIN_NETWORK=none) every request fails. file:// URLs read local files.
+// network off (STANDIN_NETWORK=none) every request fails.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,12 +47,6 @@ namespace UnityEngine
                 if (Application.internetReachability == NetworkReachability.NotReachable)
                 {
                     throw new HttpRequestException("Cannot resolve destination host");
-                }
-                if (url.StartsWith("file://", StringComparison.Ordinal))
-                {
-                    result.data = File.ReadAllBytes(new Uri(url).LocalPath);
-                    result.code = 200;
-                    return result;
                 }
                 HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url);
                 if (body != null)
