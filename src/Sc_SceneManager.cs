@@ -10,7 +10,7 @@ using ZaldeVik.Util.MoreApps;
 /// events, keeps the language, purchase, stamp and sticker state, and moves between scenes
 /// through the loading scene.
 /// </summary>
-public class Sc_SceneManager : MonoBehaviour
+public class Sc_SceneManager : ZaldeVik.SingletonInterface<Sc_SceneManager>
 {
     #region Variable
     private const string strHomeScene = "MyBodyMainScene";
@@ -20,8 +20,6 @@ public class Sc_SceneManager : MonoBehaviour
     private const string strQRScene = "QRScene";
     private const string strMoreAppsScene = "MoreAppsScene";
     private const int nStickerGroupSize = 5;
-
-    private static Sc_SceneManager instance;
 
     public Sc_BaseFW framework;
     public Sc_InputManager inputManager;
@@ -47,20 +45,6 @@ public class Sc_SceneManager : MonoBehaviour
     private string strLoadingTarget;
     private Texture2D preSceneShot;
     #endregion
-
-    public static Sc_SceneManager Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                GameObject obj = new GameObject("SceneManager");
-                instance = obj.AddComponent<Sc_SceneManager>();
-                DontDestroyOnLoad(obj);
-            }
-            return instance;
-        }
-    }
 
     #region Unity_CallBack_Function
     private void Awake()
@@ -237,7 +221,7 @@ public class Sc_SceneManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The five collected flags of a group; all false for a name that is not a group.
+    /// The five collected flags of a group.
     /// </summary>
     public List<bool> GetPrizeState(string bookName)
     {
@@ -245,7 +229,7 @@ public class Sc_SceneManager : MonoBehaviour
         List<bool> lstState = new List<bool>();
         for (int i = 0; i < nStickerGroupSize; i++)
         {
-            lstState.Add(nGroup >= 0 && lstSticker[nGroup * nStickerGroupSize + i]);
+            lstState.Add(lstSticker[nGroup * nStickerGroupSize + i]);
         }
         return lstState;
     }
