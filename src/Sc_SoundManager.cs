@@ -33,11 +33,11 @@ public class Sc_SoundManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Sc_MainBGM has no pause, so the source it plays on, "MainBGM", is paused directly.
+    /// Sc_MainBGM has no pause, so the source it plays on is paused directly.
     /// </summary>
     public void PauseBGM()
     {
-        GameObject.Find("MainBGM").GetComponent<AudioSource>().Pause();
+        Sc_MainBGM.Instance.GetComponent<AudioSource>().Pause();
     }
 
     public void StopBGM()
@@ -79,11 +79,6 @@ public class Sc_SoundManager : MonoBehaviour
     public void PlayAudioSelf(AudioSource source, int index, bool isLanguage)
     {
         List<AudioClip> lstClip = isLanguage ? GetLanguageAudio() : lstAudio;
-        // Animation events may name any index; one outside the list plays nothing.
-        if (index < 0 || index >= lstClip.Count)
-        {
-            return;
-        }
         source.clip = lstClip[index];
         source.Play();
     }
@@ -100,10 +95,6 @@ public class Sc_SoundManager : MonoBehaviour
 
     private void Play(List<AudioClip> lstClip, Dictionary<int, AudioSource> diSource, int index)
     {
-        if (index < 0 || index >= lstClip.Count)
-        {
-            return;
-        }
         if (!diSource.ContainsKey(index))
         {
             AudioSource source = gameObject.AddComponent<AudioSource>();

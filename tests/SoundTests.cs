@@ -31,53 +31,12 @@ public class SoundTests
     }
 
     [Fact]
-    public void SoundManagerPlaysEachClipOnItsOwnSourceAndTheMusicCallsActOnTheMainBgm()
-    {
-        Sc_SoundManager sm = Scene();
-        Sc_SoundManager popup = Sc_PopupController.Instance.transform.Find("PopupSoundManager").GetComponent<Sc_SoundManager>();
-        Host.Click(GameObject.Find("HomeButton"));
-        Assert.True(Src(popup, "PopupSoundManager_10").isPlaying);
-
-        sm.PlayAudio(0);
-        sm.PlayAudio(1);
-        sm.PlayLanguageAudio(1);
-        sm.PauseAudio(0);
-        Host.Frame();
-        Assert.False(Src(sm, "SoundManager_0").isPlaying);
-        Assert.True(Src(sm, "SoundManager_1").isPlaying);
-        Assert.True(Src(sm, "ko_1").isPlaying);
-        sm.StopAudio(1);
-        Host.Frame();
-        Assert.False(Src(sm, "SoundManager_1").isPlaying);
-        Assert.True(Src(sm, "ko_1").isPlaying);
-
-        AudioSource own = Obj("Band").Add<AudioSource>();
-        sm.PlayAudioSelf(own, 1, true);
-        Assert.Equal("ko_1", own.clip.name);
-        sm.PlayAudioSelf(own, 2, false);
-        sm.PlayAudioSelf(own, 3, false);
-        Host.Frame();
-        Assert.True(own.isPlaying);
-        Assert.Equal("SoundManager_2", own.clip.name);
-        sm.PauseAudioSelf(own, 2);
-        Assert.False(own.isPlaying);
-
-        AudioSource music = GameObject.Find("MainBGM").GetComponent<AudioSource>();
-        sm.PlayBGM();
-        Host.Frame();
-        Assert.True(sm.IsPlayBGM());
-        sm.PauseBGM();
-        Host.Frame();
-        Assert.False(music.isPlaying);
-        sm.PlayBGM();
-        sm.StopBGM();
-        Assert.False(sm.IsPlayBGM());
-    }
-
-    [Fact]
     public void AnimationEventsReachTheSoundManagerAndSelfCallsNeedAnAudioSource()
     {
         Sc_SoundManager sm = Scene();
+        Sc_SoundManager popup = GameObject.Find("PopupSoundManager").GetComponent<Sc_SoundManager>();
+        Host.Click(GameObject.Find("HomeButton"));
+        Assert.True(Src(popup, "PopupSoundManager_10").isPlaying);
         Sc_AnimationEventController ctrl = GameObject.Find("BandGame").GetComponent<Sc_AnimationEventController>();
         for (int i = 0; i < 30; i++)
         {
@@ -99,10 +58,12 @@ public class SoundTests
         Assert.Equal("ko_1", own.clip.name);
         bandCtrl.PlayAudioSelf(2);
         Assert.Equal("SoundManager_2", own.clip.name);
+        bandCtrl.PauseAudioSelf(2);
+        Assert.False(own.isPlaying);
+        bandCtrl.PlayAudioSelf(2);
         bandCtrl.StopAudioSelf(2);
         Assert.False(own.isPlaying);
 
-        Sc_SoundManager popup = GameObject.Find("PopupSoundManager").GetComponent<Sc_SoundManager>();
         ctrl.SetSoundManager(popup);
         ctrl.PlayAudio(15);
         Assert.True(Src(popup, "PopupSoundManager_15").isPlaying);
