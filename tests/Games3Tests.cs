@@ -155,7 +155,10 @@ public class Games3Tests
     {
         GameObject[] o = StartDigestion();
         Vector3 start = o[0].transform.position;
-        Play.Drag(o[0], new Vector3(-2f, 0f, 0f), 3);
+        Host.Down(Play.At(o[0]));
+        Host.Move(Host.ScreenPoint(new Vector3(-2f, 0f, 0f)));
+        Assert.True(Is(o[0], "gm08_food_stop") && Vector3.Distance(start, o[0].transform.position) > 1f);
+        Host.Up();
         Host.Seconds(0.5f);
         Assert.True(Vector3.Distance(start, o[0].transform.position) < 0.01f && Is(o[0], "gm08_food_idle"));
     }

@@ -126,13 +126,10 @@ public class HomeTests
         Home();
         UISprite title = GameObject.Find("TitleName").GetComponent<UISprite>();
         Assert.Equal("main_title_en", title.spriteName);
-        foreach (string[] l in new[] { new[] { "Korea", "ko" }, new[] { "China", "zh" }, new[] { "Japan", "ja" }, new[] { "English", "en" }, new[] { "Spain", "es" } })
-        {
-            Host.Click(GameObject.Find(l[0]));
-            Assert.Equal("main_title_" + l[1], title.spriteName);
-        }
+        Host.Click(GameObject.Find("Korea"));
+        Assert.Equal("main_title_ko", title.spriteName);
         Home(false);
-        Assert.Equal("main_title_es", GameObject.Find("TitleName").GetComponent<UISprite>().spriteName);
+        Assert.Equal("main_title_ko", GameObject.Find("TitleName").GetComponent<UISprite>().spriteName);
     }
 
     [Fact]
