@@ -135,8 +135,8 @@ public class Sc_VideoScene : Sc_BaseFW
             case 4: strVideoName = "es_video1.mp4"; break;
         }
 
-        // 애니메이션 배경
-        videoScreen.GetComponent<UISprite>().spriteName = lstVideoName[nCurrentVideoIndex];
+        // 애니메이션 배경: the picture of the highlighted video, whatever base the index has.
+        videoScreen.GetComponent<UISprite>().spriteName = lstVideoName[lstVideoButton.IndexOf(playVideo)];
         // From here the index is 1-based, matching the number in the file name.
         nCurrentVideoIndex = 1;
         StartCoroutine(AniCorFirst());
@@ -540,8 +540,9 @@ public class Sc_VideoScene : Sc_BaseFW
         // 비디오 재생시 슬라이더 동작..
         while (slider.value < 1f)
         {
-            // The slider follows frame/frameCount; the loop ends once it reaches 1.
-            slider.Set(videoPlayer.frame / (float)videoPlayer.frameCount, false);
+            // The slider follows frame over the last frame index, frameCount - 1; the loop ends once
+            // it reaches 1.
+            slider.Set(videoPlayer.frame / (float)(videoPlayer.frameCount - 1), false);
             yield return wait;
         }
 
@@ -556,11 +557,12 @@ public class Sc_VideoScene : Sc_BaseFW
             nCurrentVideoIndex = 1;
         }
 
+        // Cleared before PlayVideo, which stores the coroutine of the next clip here.
+        corPlay = null;
+
         // 다음 동영상 명으로 변경
         ChangeVideoName();
         PlayVideo();
-
-        corPlay = null;
     }
 
     // # 플레이보드 페이드 인 효과

@@ -125,7 +125,7 @@ public class VideoTests : ServerFixture
         Assert.True(board.activeSelf);
         Host.Seconds(1f);
         Assert.InRange(slider.value, 0.4f, 0.6f);
-        Assert.Equal(player.frame / 60f, slider.value, 1);
+        Assert.Equal(player.frame / 59f, slider.value, 1);
         Assert.True(Host.RunUntil(() => player.url == Dlc(2) && player.isPlaying, 3f));
 
         Click("PauseBtn");
@@ -149,6 +149,9 @@ public class VideoTests : ServerFixture
         Click("NextBtn");
         Assert.Equal(Dlc(1), player.url);
         Assert.True(Host.RunUntil(() => player.isPlaying, 1f));
+        Assert.True(Host.RunUntil(() => player.url != Dlc(1), 3f));
+        Host.Frame(2);
+        Assert.Equal(Dlc(2), player.url);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for Unity's video player (a renderer, not rebuilt): no decoding. A clip or file plays
 // for a fixed 60 frames at 30 frames per second, so isPrepared, isPlaying, frame and frameCount
-// move as the scripts poll them. A url must name an existing file.
+// move as the scripts poll them; a new clip or url stops the player and must be prepared again, and
+// a clip that ends stays on its last frame, frameCount - 1. A url must name an existing file.
 using System.IO;
 
 namespace UnityEngine.Video
@@ -30,9 +31,9 @@ namespace UnityEngine.Video
         [System.NonSerialized] private VideoClip videoClip;
         [System.NonSerialized] private string videoUrl;
 
-        /// <summary>Setting a clip or a url also sets the source, as in Unity.</summary>
-        public VideoClip clip { get { return videoClip; } set { videoClip = value; source = VideoSource.VideoClip; } }
-        public string url { get { return videoUrl; } set { videoUrl = value; source = VideoSource.Url; } }
+        /// <summary>Setting a clip or a url also sets the source and stops the player, as in Unity.</summary>
+        public VideoClip clip { get { return videoClip; } set { videoClip = value; source = VideoSource.VideoClip; Stop(); } }
+        public string url { get { return videoUrl; } set { videoUrl = value; source = VideoSource.Url; Stop(); } }
         public VideoSource source { get; set; }
         public VideoAudioOutputMode audioOutputMode { get; set; }
         public bool isPrepared { get { return prepared; } }
@@ -96,7 +97,7 @@ namespace UnityEngine.Video
             position += fps * Engine.step;
             if (position >= frameCount)
             {
-                position = frameCount;
+                position = frameCount - 1;
                 playing = false;
             }
         }
