@@ -131,17 +131,18 @@ public class Sc_DownloadManager : MonoBehaviour
             Directory.CreateDirectory(pathDLC);
         }
 
-        // Marks the process as running; the coroutine immediately sets it false until it ends.
-        isEndDownloadProcess = true;
-        StartCoroutine(ReadCorJsonCheckFile());
-        
-        // Only one connectivity watcher runs; a repeated call replaces the earlier one.
+        // Only one connectivity watcher runs; a repeated call replaces the earlier one. It starts
+        // first, so a download that ends at once still stops it.
         if ( internetCor!= null )
         {
             StopCoroutine(internetCor);
         }
         internetCor = CheckCorInternet();
         StartCoroutine(internetCor);
+
+        // Marks the process as running; the coroutine immediately sets it false until it ends.
+        isEndDownloadProcess = true;
+        StartCoroutine(ReadCorJsonCheckFile());
     }
 
     bool ChecksumFile(string checkSum, byte[] fileBinary)
@@ -189,7 +190,7 @@ public class Sc_DownloadManager : MonoBehaviour
     System.Collections.IEnumerator LoadCorResource(string url, string checkSum, int index, int size)
     {
         string downPath = pathDLC;
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         downProgress.SetActive(true);
         while (!www.isDone)
         {
@@ -203,7 +204,7 @@ public class Sc_DownloadManager : MonoBehaviour
         {
             string tmpStr = fileName + index;
             downPath += tmpStr + format;
-            FileStream fileStream = new FileStream(downPath, FileMode.Create);
+            using FileStream fileStream = new FileStream(downPath, FileMode.Create);
             // Only the first size bytes are written; a size bigger than the downloaded data makes
             // the write throw.
             System.IAsyncResult result = fileStream.BeginWrite(www.bytes, 0, size, null, null);

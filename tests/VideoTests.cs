@@ -176,7 +176,7 @@ public class VideoTests : ServerFixture
     static bool Home() { return Host.RunUntil(() => Host.ActiveScene == Scenes.Home, 5f); }
 
     [Fact]
-    public void FreeUserGetsEpisodesOneAndTwoOnlyAndAFileOfTheListedSizeIsNotFetchedAgain()
+    public void FreeUserGetsEpisodesOneAndTwoOnlyAFileOfTheListedSizeIsNotFetchedAgainNorWatchedAfter()
     {
         Enter("wifi", false, 1, 2, 3);
         Directory.CreateDirectory(Path.GetDirectoryName(Dlc(1)));
@@ -188,6 +188,14 @@ public class VideoTests : ServerFixture
         Enter("wifi", true, 1, 2, 3);
         Assert.True(Ready());
         Assert.Equal(Ep(3), Got(3));
+
+        Enter("wifi", false, 1);
+        Directory.CreateDirectory(Path.GetDirectoryName(Dlc(1)));
+        File.WriteAllText(Dlc(1), Ep(1));
+        Assert.True(Ready());
+        Host.Setting("STANDIN_NETWORK", "none");
+        Host.Frame(2);
+        Assert.Null(Host.Dialog);
     }
 
     [Fact]
