@@ -23,9 +23,8 @@ public class ResourceLoader
         T res;
         string[] words = path.Split('/');
         string fileName = words[words.Length - 1];
-        // Replace removes every match of the file name, so a directory name that contains the file
-        // name is cut as well.
-        string dir = path.Replace(fileName, string.Empty);
+        // Only the file name at the end is cut, so a directory name that contains it stays whole.
+        string dir = path.Substring(0, path.Length - fileName.Length);
 
         string contentsLanguage;
 

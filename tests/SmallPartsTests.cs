@@ -45,6 +45,7 @@ public class SmallPartsTests
         Assert.Same(korean, ResourceLoader.Load<Sprite>("KidsLock/Images/title"));
         Assert.Same(korean, ResourceLoader.Load<Sprite>("KidsLock/Images/title", SystemLanguage.Korean));
         Assert.Same(plain, ResourceLoader.Load<Sprite>("KidsLock/Images/title", SystemLanguage.French));
+        Assert.Same(Resources.Load("KidsLock/KidsLock"), ResourceLoader.Load<GameObject>("KidsLock/KidsLock"));
         Assert.Null(ResourceLoader.Load<Sprite>("KidsLock/Images/nothing", SystemLanguage.Korean));
         Assert.Contains(Host.Log, l => l.Contains("KidsLock/Images/nothing"));
     }
