@@ -101,10 +101,15 @@ public class Sc_DrawPoint : MonoBehaviour
     public void RemovePoint(ref PointInfo point)
     {
         GameObject destObj = point.obj;
+        int index = lstPoint.IndexOf(point);
         lstPoint.Remove(point);
         Destroy(destObj);
-        // Only the last line position is dropped, so removing a middle point leaves the line out
-        // of step with the list.
+        // The line positions after the removed point move down one place, so the line stays in
+        // step with the list.
+        for (int i = index; i < line.positionCount - 1; i++)
+        {
+            line.SetPosition(i, line.GetPosition(i + 1));
+        }
         line.positionCount--;
         nPointCount--;
     }
@@ -117,6 +122,10 @@ public class Sc_DrawPoint : MonoBehaviour
         GameObject destObj = lstPoint[index].Value.obj;
         lstPoint.RemoveAt(index);
         Destroy(destObj);
+        for (int i = index; i < line.positionCount - 1; i++)
+        {
+            line.SetPosition(i, line.GetPosition(i + 1));
+        }
         line.positionCount--;
         nPointCount--;
     }

@@ -76,7 +76,7 @@ public class EngineJobTests
     }
 
     [Fact]
-    public void DrawPointPlacesPointsWithinTheDistanceRangeAndHidesThemInLineMode()
+    public void DrawPointPlacesPointsWithinTheDistanceRangeHidesThemInLineModeAndRemovesTheirLinePositions()
     {
         Obj("UI Root").transform.localScale = Vector3.one * 0.0025f;
         GameObject point = Obj("Point");
@@ -108,6 +108,11 @@ public class EngineJobTests
         Assert.Equal(1, draw.GetPointCount());
         Assert.True(first == null);
         Assert.Same(second, draw.GetPointInfo(0).Value.obj);
+        Assert.Equal(new Vector3(0.1f, 0f, 0f), line.GetPosition(0));
+        draw.AddPoint(new Vector3(0.2f, 0f, 0f));
+        PointInfo kept = draw.GetPointInfo(0).Value;
+        draw.RemovePoint(ref kept);
+        Assert.Equal(new Vector3(0.2f, 0f, 0f), line.GetPosition(0));
     }
 
     [Fact]
