@@ -13,12 +13,12 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	private bool dragMove;
 	public bool isDragMove { get { return this.dragMove; } set { this.dragMove = value; } }
 
-	private Vector2 vMinScreenSize = new Vector2(0, Screen.width);
-	private Vector2 vMaxScreenSize = new Vector2(0, Screen.height);
+	private Vector2 vMinScreenSize = new Vector2(0, 0);
+	private Vector2 vMaxScreenSize = new Vector2(Screen.width, Screen.height);
 
 
-	private Vector2 vMinCameraSize = new Vector2(0, Screen.width);
-	private Vector2 vMaxCameraSize = new Vector2(0, Screen.height);
+	private Vector2 vMinCameraSize = new Vector2(0, 0);
+	private Vector2 vMaxCameraSize = new Vector2(Screen.width, Screen.height);
 
 	/// <summary>
 	/// A new touch stops any running glide so the object stays where the finger caught it.
@@ -30,6 +30,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 			StopCoroutine(dragCor);
 			dragObj = null;
 			dragCor = null;
+			dragMove = false;
 		}
 
 		vBeginTouchPos = Input.GetTouch(0).position;
@@ -42,6 +43,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 			StopCoroutine(dragCor);
 			dragObj = null;
 			dragCor = null;
+			dragMove = false;
 		}
 
 		// Fills the last, current and delta positions that the camera drag, the away-drag and the
@@ -319,7 +321,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 		// Only the sign of the total drag is kept, so the glide starts at a fixed speed of 5 in
 		// the drag direction, whatever the swipe speed.
 		float deltaPos = isVertical ? vCurrTouchPos.y - vBeginTouchPos.y : vCurrTouchPos.x - vBeginTouchPos.x;
-		vDeltaPos.x = Mathf.Sign(deltaPos) * 5;
+		vDeltaPos.x = vDeltaPos.y = Mathf.Sign(deltaPos) * 5;
 		float fT = 0;
 		float lastFrame = Time.realtimeSinceStartup;
 		float currentFrame = Time.realtimeSinceStartup;
@@ -343,7 +345,12 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 			fMoveDistance = deltaPos * deltaTime;
 			if (dragObj)
 			{
-				dragTrans.Translate(fMoveDistance * fFacotr, 0, 0);
+				dragTrans.Translate(isVertical ? 0 : fMoveDistance * fFacotr, isVertical ? fMoveDistance * fFacotr : 0, 0);
+			}
+			else
+			{
+				// The object was destroyed or dropped during the glide: nothing is left to move.
+				break;
 			}
 
 
@@ -360,7 +367,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 			}
 
 
-			dragTrans.localPosition = new Vector2(Mathf.Clamp(dragTrans.localPosition.x, vMinScreenSize.x, vMaxScreenSize.x), Mathf.Clamp(dragTrans.localPosition.y, vMinScreenSize.y, vMaxScreenSize.y));
+			dragTrans.localPosition = new Vector3(Mathf.Clamp(dragTrans.localPosition.x, vMinScreenSize.x, vMaxScreenSize.x), Mathf.Clamp(dragTrans.localPosition.y, vMinScreenSize.y, vMaxScreenSize.y), dragTrans.localPosition.z);
 			break;
 		}
 

@@ -26,6 +26,14 @@ public class SceneManagerTests
         }
     }
 
+    /// <summary>Sets no bounds, and glides the held object vertically on release.</summary>
+    public class Glide : Fw
+    {
+        public override void Init() { }
+        public override void TouchBeganEvent() { base.TouchBeganEvent(); Sm.inputManager.OnTouchBeginPos(); }
+        public override void TouchEndedEvent() { Sm.inputManager.OnTouchScreen(); Sm.inputManager.DragVelocity(ref held, true); }
+    }
+
     static Sc_SceneManager Sm { get { return Sc_SceneManager.Instance; } }
 
     static GameObject Game(string name)
@@ -82,6 +90,22 @@ public class SceneManagerTests
             "Stay 1900,50 1900,50 0,0", "Ended 1900,50 1900,50 0,0", "Began 300,300 300,300 0,0", "Cancle 300,300 300,300 0,0" }, fw.calls);
         Assert.Equal(1000f, Play.At(ball).x, 2);
         Assert.Equal(100f, Play.At(ball).y, 2);
+    }
+
+    [Fact]
+    public void WithoutBoundsADragKeepsToTheScreenAndAnUpwardReleaseGlidesUpUntilATouch()
+    {
+        GameObject ball = null;
+        Play.NewRun("BandGame", () => { BaseScene("BandGame", 0).Add<Glide>(); ball = Obj("Ball"); Box(ball); });
+        Host.Down(new Vector2(960f, 540f));
+        Host.Move(new Vector2(1200f, 700f));
+        Assert.Equal(700f, Play.At(ball).y, 2);
+        Host.Up();
+        Host.Seconds(0.5f);
+        Assert.Equal(1200f, Play.At(ball).x, 2);
+        Assert.True(Play.At(ball).y > 800f);
+        Host.Down(new Vector2(100f, 100f));
+        Assert.False(Sm.inputManager.isDragMove);
     }
 
     [Fact]
