@@ -71,7 +71,8 @@ public class Sc_QRScene : Sc_BaseFW
     {
         qrDecodeController.Reset();
 
-        // Adds the handler on every reset without removing the previous one.
+        // Removed first, so repeated resets leave the handler added once.
+        qrDecodeController.onQRScanFinished -= gg;
         qrDecodeController.onQRScanFinished += gg;
     }
 
