@@ -81,7 +81,7 @@ public class Sc_MainScene : Sc_BaseFW
 
 			// Front 0 starts at the left end shifted by the aspect offset, front 2 at the right
 			// end, and any other value three quarters of the way along.
-			mainObj.transform.localPosition = (Sc_SceneManager.Instance.GetFront()==0) ? vMaxScreenSize - new Vector2(factor, 0): (Sc_SceneManager.Instance.GetFront() == 2) ? vMinScreenSize : (vMinScreenSize-vMaxScreenSize) * 0.75f;
+			mainObj.transform.localPosition = (Sc_SceneManager.Instance.GetFront()==0) ? vMaxScreenSize - new Vector2(factor, 0): (Sc_SceneManager.Instance.GetFront() == 2) ? vMinScreenSize : vMaxScreenSize + (vMinScreenSize-vMaxScreenSize) * 0.75f;
 
 			Sc_SceneManager.Instance.inputManager.SetScreenSize(vMinScreenSize, vMaxScreenSize);
 

@@ -81,7 +81,7 @@ public class HomeTests
         Assert.Equal(-8050f, X(strip));
         Go("BrainGame");
         Go(Scenes.Home);
-        Assert.Equal(-5317.5f, X(GameObject.Find("MainObjectGroup")));
+        Assert.Equal(-6277.5f, X(GameObject.Find("MainObjectGroup")));
     }
 
     [Fact]
