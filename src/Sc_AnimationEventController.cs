@@ -163,6 +163,9 @@ public class Sc_AnimationEventController : MonoBehaviour
         Animator effectAni = effect.GetComponent<Animator>();
         // Rebind restarts the animator so normalizedTime counts from zero for this copy.
         effectAni.Rebind();
+        // The copy also goes after one pass when this object is disabled or destroyed first and
+        // the loop below stops with it.
+        Destroy(effect, effectAni.GetCurrentAnimatorStateInfo(0).length);
 
         while (true)
         {

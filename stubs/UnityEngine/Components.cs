@@ -64,7 +64,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string state;
-        internal float length;
+        public float length;
         internal float stateTime;
 
         public float normalizedTime { get { return stateTime / length; } }

@@ -63,6 +63,22 @@ namespace UnityEngine
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static void Destroy(Object obj) { Engine.Destroy(obj, false); }
+
+        /// <summary>Destroys obj once t seconds of scaled time have passed, whatever else stops.</summary>
+        public static void Destroy(Object obj, float t)
+        {
+            float at = Engine.time + t;
+            Action hook = null;
+            hook = () =>
+            {
+                if (Engine.time >= at)
+                {
+                    Engine.frameHooks.Remove(hook);
+                    Engine.Destroy(obj, false);
+                }
+            };
+            Engine.frameHooks.Add(hook);
+        }
         public static void DestroyImmediate(Object obj) { Engine.Destroy(obj, true); }
 
         public static void DontDestroyOnLoad(Object target)
