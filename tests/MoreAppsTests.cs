@@ -166,9 +166,9 @@ public class MoreAppsTests : ServerFixture
     }
 
     [Fact]
-    public void IconButtonShowsAnAppIconAndOpensTheScreenOnlyOnline()
+    public void IconButtonLoadsTheDataShowsAnAppIconAndOpensTheScreenOnlyOnline()
     {
-        Start();
+        NewRun();
         GameObject icon = Obj("MoreAppsIcon");
         icon.SetActive(false);
         MoreAppsButtonManager bm = icon.Add<MoreAppsButtonManager>();

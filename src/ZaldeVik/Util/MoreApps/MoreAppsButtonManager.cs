@@ -28,11 +28,6 @@ namespace ZaldeVik.Util.MoreApps
 
 			dataManager = MoreAppsDataManager.Instance;
 
-			if (dataManager.m_booklist == null)
-			{
-				return;
-			}
-
 			if (iconImage != null)
 			{
 				StartCoroutine(SetIconImage());
