@@ -127,6 +127,8 @@ public class SoundTests
         snd.MuteAllSound(true);
         Assert.True(bgm.mute && pooled.mute);
         snd.PlaySound("KidsLock/Sounds/button");
+        snd.PlaySound("KidsLock/Sounds/button");
+        Assert.All(snd.GetComponents<AudioSource>(), a => Assert.True(a.mute));
         snd.StopAllSound();
         Assert.False(bgm.isPlaying || snd.GetComponents<AudioSource>().Any(a => a.isPlaying));
         snd.StopBGM();

@@ -36,6 +36,7 @@ namespace ZaldeVik.Util {
             if (audiosPool.Count == 0) {
                 var audio = soundObj.AddComponent<AudioSource>();
                 audio.playOnAwake = false;
+                audio.mute = audioBGM.mute;
                 return audio;
             }
             var audioSource = audiosPool.Dequeue();
