@@ -87,6 +87,9 @@ public class SmallPartsTests
         Host.Answer(false);
         Assert.Equal("cancel", answer);
         Assert.Null(Host.Dialog);
+        NativePopupController.ShowPopupNormal(string.Empty, "buy_cancel");
+        Assert.Equal(new[] { "", "구매가 취소되었습니다.", "확인", null }, Host.Dialog);
+        Host.Answer(true);
 
         NativePopupController.ShowPopupCustom("Title", "one\ntwo", null, null, () => answer = "custom");
         Assert.Equal(new[] { "Title", "one%ntwo", "확인", null }, Host.Dialog);

@@ -55,13 +55,13 @@ namespace ZaldeVik
         //콜백 로직 없는 로컬라이즈 팝업
         public static void ShowPopupNormal(string titleKey, string msgKey, System.Action ok = null, System.Action cancel = null)
         {
-            // An empty key gives an empty text without a lookup. The OK and cancel labels are
-            // looked up only when the matching callback is given.
+            // An empty key gives an empty text without a lookup. The OK button is always shown, so
+            // its label is always looked up; the cancel label only when a cancel callback is given.
             ShowPopup(new PopupDesc()
             {
                 title = titleKey == string.Empty ? string.Empty : I2.Loc.LocalizationManager.GetTranslation(titleKey),
                 msg = msgKey == string.Empty ? string.Empty : I2.Loc.LocalizationManager.GetTranslation(msgKey),
-                btnOk = ok == null ? string.Empty : I2.Loc.LocalizationManager.GetTranslation("alert_button_ok"),
+                btnOk = I2.Loc.LocalizationManager.GetTranslation("alert_button_ok"),
                 btnCancel =cancel == null ? string.Empty : I2.Loc.LocalizationManager.GetTranslation("alert_button_cancel"),
                 okAction = ok,
                 cancelAction = cancel,
