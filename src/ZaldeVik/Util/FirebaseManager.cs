@@ -122,6 +122,7 @@ namespace ZaldeVik.Util
                     Debug.Log("Complete : " + request.responseCode);
                     Debug.Log("Respon : " + request.GetResponseHeaders().ToString());
                 }
+                request.Dispose();
             };
         }
 
