@@ -64,11 +64,12 @@ namespace ZaldeVik.Util
 
         /// <summary>
         /// Builds and posts the device record, then syncs topics. userInfo is static and JObject.Add
-        /// throws on a key that already exists, so a second token delivery in the same session
-        /// throws at the first Add and never reaches the topic sync.
+        /// throws on a key that already exists, so it is emptied first for a second token delivery
+        /// in the same session.
         /// </summary>
         public static void InitUserInfoFCM()
         {
+            userInfo.RemoveAll();
             var fcmurl = "";
             fcmurl = "http://push.service.example/" + SettingInspector.GetAppId() + "/subscribe/";
 
