@@ -7,9 +7,9 @@ namespace ZaldeVik.Util
     {
         public static bool DetectAosAppInstalledAndOpen(string bundleID)
         {
-            AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaObject manager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
+            using AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            using AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaObject manager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
 
             Debug.Log(" ********LaunchOtherApp ");
 
@@ -29,7 +29,10 @@ namespace ZaldeVik.Util
                 return false;
             }
 
-            currentActivity.Call("startActivity", launchIntent);
+            using (launchIntent)
+            {
+                currentActivity.Call("startActivity", launchIntent);
+            }
 
             return true;
         }

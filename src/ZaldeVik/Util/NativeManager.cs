@@ -19,8 +19,8 @@ namespace ZaldeVik.Util
 								string ACTION_VIEW = intentClass.GetStatic<string>("ACTION_VIEW");
 								using (AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent", ACTION_VIEW, uriObject))
 								{
-									AndroidJavaObject packageManagerObject = currentActivity.Call<AndroidJavaObject>("getPackageManager");
-									AndroidJavaObject resolveInfoObject = packageManagerObject.Call<AndroidJavaObject>("queryIntentActivities", intentObject, 0);
+									using (AndroidJavaObject packageManagerObject = currentActivity.Call<AndroidJavaObject>("getPackageManager"))
+									using (AndroidJavaObject resolveInfoObject = packageManagerObject.Call<AndroidJavaObject>("queryIntentActivities", intentObject, 0))
 									{
 										return !resolveInfoObject.Call<bool>("isEmpty");
 									}
@@ -73,8 +73,9 @@ namespace ZaldeVik.Util
 				using (AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
 					using (AndroidJavaClass Locale = new AndroidJavaClass("java.util.Locale"))
+					using (AndroidJavaObject defaultLocale = Locale.CallStatic<AndroidJavaObject>("getDefault"))
 					{
-						return Locale.CallStatic<AndroidJavaObject>("getDefault").Call<string>("getCountry");
+						return defaultLocale.Call<string>("getCountry");
 					}
 				}
 			}
@@ -83,8 +84,9 @@ namespace ZaldeVik.Util
 		public static string GetLanguageCodeFromNative()
 		{
 			using (AndroidJavaClass Locale = new AndroidJavaClass("java.util.Locale"))
+			using (AndroidJavaObject defaultLocale = Locale.CallStatic<AndroidJavaObject>("getDefault"))
 			{
-				return Locale.CallStatic<AndroidJavaObject>("getDefault").Call<string>("getLanguage");
+				return defaultLocale.Call<string>("getLanguage");
 			}
 		}
 
