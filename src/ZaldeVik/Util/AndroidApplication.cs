@@ -84,6 +84,7 @@ namespace ZaldeVik.Util {
                     permission = AndroidPermissionString.Mic;
                     break;
                 case (SSPermissionDefine.Notification):
+                    result(false);
                     return;
             }              
 
