@@ -136,7 +136,7 @@ namespace ZaldeVik.Util
             
             inputResources   = new Sprite[10];
             for(int i = 0; i <= 9; i++)
-                inputResources[i] = ResourceLoader.Load<Sprite>(string.Format("{0}/kidslock_num_{1}", imagePath, i, language));
+                inputResources[i] = ResourceLoader.Load<Sprite>(string.Format("{0}/kidslock_num_{1}", imagePath, i), language);
             
             inputImages      = new Image[3];
             Transform inputs = images.Find("Input_Panal");
