@@ -210,8 +210,8 @@ namespace ZaldeVik.Util.MoreApps
 			if (failedBannerCount > 0)
 			{
 				Vector2 temp = bannerContainerRect.sizeDelta;
-				int myCount = failedBannerCount / 2;
-				float diff = (float)myCount * (isLandscape? bannerSize_landscape : bannerSize_portarait) + bannerPadding;
+				int myCount = bannerRowCount - (bannerDataDic.Count - failedBannerCount + 1) / 2;
+				float diff = (float)myCount * ((isLandscape? bannerSize_landscape : bannerSize_portarait) + bannerPadding);
 				if (isLandscape)
 				{
 					temp.x -= diff;
