@@ -20,7 +20,10 @@ namespace ZaldeVik
                     if (!obj)
                         obj = new GameObject(typeof(T).ToString());
 
-                    _instance = obj.AddComponent<T>();
+                    _instance = obj.GetComponent<T>();
+
+                    if (!_instance)
+                        _instance = obj.AddComponent<T>();
 
                     DontDestroyOnLoad(obj);
                 }
