@@ -146,7 +146,7 @@ public class MoreAppsTests : ServerFixture
     [Fact]
     public void PassedGateOpensTheInstalledAppElseItsStorePageAndLogsOnce()
     {
-        Open();
+        Open(language: "Afrikaans"); // the gate's language before it first opens
         Host.Seconds(1f);
         Host.Click(Banner(0));
         Assert.True(GateOpen);

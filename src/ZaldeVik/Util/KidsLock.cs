@@ -48,8 +48,8 @@ namespace ZaldeVik.Util
 
         #region public Function
         /// <summary>
-        /// Reuses the existing instance when there is one. Images are rebuilt only when the
-        /// requested language differs from the one last shown.
+        /// Reuses the existing instance when there is one. Images are built on the first open and
+        /// rebuilt only when the requested language differs from the one last shown.
         /// </summary>
         public static void Open(KidsLockDel callback, SystemLanguage language)
         {
@@ -63,7 +63,7 @@ namespace ZaldeVik.Util
             SystemLanguage nowLanguage = instance.Language;
             instance.Language = language;
             instance.result = callback;
-            instance.OnOpen(nowLanguage != language);
+            instance.OnOpen(nowLanguage != language || instance.images == null);
         }
         #endregion
 
