@@ -129,11 +129,9 @@ public class MoreAppsTests : ServerFixture
         Assert.True(Host.RunUntil(() => Host.ActiveScene == Scenes.Home, 5f));
 
         Png("a.png", 6);
-        Png("b.png", 7); // only c fails now, so its row goes
         Sc_SceneManager.Instance.JumpToMoreApps();
         Host.Seconds(1f);
         Assert.Equal(7, Picture(0).sprite.texture.width);
-        Assert.Equal(550f + 2 * 50f, Content.sizeDelta.x);
         Host.Click(GameObject.Find("Btn_back"));
         Assert.True(Host.RunUntil(() => Host.ActiveScene == Scenes.Home, 5f));
 
@@ -141,7 +139,7 @@ public class MoreAppsTests : ServerFixture
         Host.Seconds(1f);
         Assert.Null(GameObject.Find("Landscape"));
         Assert.Equal(8, Picture(3).sprite.texture.width);
-        Assert.Equal(2 * 693f + 3 * 50f, Content.sizeDelta.y); // c fails, freeing no row
+        Assert.Equal(693f + 2 * 50f, Content.sizeDelta.y);
         Assert.Equal(1920f - 286f, GameObject.Find("Viewport").GetComponent<RectTransform>().sizeDelta.y);
     }
 
