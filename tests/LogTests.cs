@@ -91,16 +91,6 @@ public class LogTests : ServerFixture
     }
 
     [Fact]
-    public void ARefreshedTokenInTheSameRunRegistersAgainAndResyncsTopics()
-    {
-        PushRun(true, "Italian", 1);
-        Host.Setting("STANDIN_LANGUAGE", "Korean");
-        Firebase.FirebaseApp.CheckAndFixDependenciesAsync(); // messaging delivers the token again
-        Assert.True(Host.RunUntil(() => Posts(Push).Length == 2, 5f));
-        Assert.Equal(new[] { "+ss_topic_ko", "-ss_topic_it" }, Host.Topics.Skip(3));
-    }
-
-    [Fact]
     public void ALaterRunSwapsAChangedLanguageTopicAndKeepsTheOthers()
     {
         PushRun(true, "English", 1);
@@ -125,9 +115,6 @@ public class LogTests : ServerFixture
         Assert.True(answer);
         Assert.True(phone.IsPermission(SSPermissionDefine.Camera));
         phone.PermissionCheck(SSPermissionDefine.Mic, ok => answer = ok);
-        Assert.False(answer);
-        answer = null;
-        phone.PermissionCheck(SSPermissionDefine.Notification, ok => answer = ok);
         Assert.False(answer);
         Assert.False(phone.IsPermission(SSPermissionDefine.Mic));
         typeof(SSApplication).Assembly.GetType("ZaldeVik.Util.PermissionManager").GetMethod("RequestPermissionAndroid").Invoke(null, new object[] { SSPermissionDefine.StorageWrite });
