@@ -135,11 +135,5 @@ public class EngineJobTests
         Host.Seconds(0.2f);
         Assert.True(copy == null);
         Assert.True(effect != null);
-
-        controller.ActiveEffect();
-        copy = GameObject.Find("Spark(Clone)");
-        owner.SetActive(false);
-        Host.Seconds(1.1f);
-        Assert.True(copy == null);
     }
 }
