@@ -109,14 +109,25 @@ public class PatchTests : ServerFixture
         Assert.Contains("'b'", Data("version_data.json"));
         Assert.Equal("{'n':2}", Data("booklist.json"));
         Assert.Null(Host.Dialog);
+
+        Live(Version(0, 1, "c", url: "http://fs.live.example/gone"), "{'n':3}");
+        Assert.True(Patch(false));
+        Assert.Equal("{'n':2}", Data("booklist.json"));
+        Live(Version(0, 1, "c"), "{'n':3}");
+        Assert.True(Patch(false));
+        Assert.Equal("{'n':3}", Data("booklist.json"));
+        Assert.Null(Host.Dialog);
     }
 
     [Fact]
-    public void OfflinePatchAcceptsTheCachedVersionElseTheFatalPopupQuits()
+    public void OfflineOrAnUnreadableAnswerTakesTheCachedVersionElseTheFatalPopupQuits()
     {
         Live(Version(0, 1, "a"), "{}");
         Patch();
         Assert.True(Patch(false, "none"));
+        Assert.Null(Host.Dialog);
+        Live("<html>502 Bad Gateway</html>", "{}");
+        Assert.True(Patch(false));
         Assert.Null(Host.Dialog);
 
         Patch(true, "none");

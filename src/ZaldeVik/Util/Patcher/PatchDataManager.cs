@@ -33,7 +33,7 @@ namespace ZaldeVik.Util.Patcher
 
             if (EnableInternet())
             {
-                WWW serverData = new WWW(url);
+                using WWW serverData = new WWW(url);
                 while (!serverData.isDone)
                     yield return null;
 
@@ -63,12 +63,12 @@ namespace ZaldeVik.Util.Patcher
                     }
                 }
 
-                // GetListDataFromText parses with JObject.Parse, so malformed server text throws
-                // instead of reaching this null check.
+                // Text that is no version file, such as a proxy's error page, falls back to the
+                // cached version file as a server error does.
                 JToken serverListData = GetListDataFromText(serverData.text);
                 if (serverListData == null)
                 {
-                    result(false);
+                    result(versionFile.Exists && GetListDataFromText(GetLocalVersionData(localFolderPath)) != null);
                     yield break;
                 }
 
@@ -81,11 +81,17 @@ namespace ZaldeVik.Util.Patcher
                     yield break;
                 }
 
-                // This download's error is not checked, so a failed download's text is still
-                // written to disk below.
-                WWW newBooklist = new WWW(serverListData["url"].ToString());
+                // A failed download writes nothing and falls back to the cached version file, so
+                // the list is fetched again next time.
+                using WWW newBooklist = new WWW(serverListData["url"].ToString());
                 while (!newBooklist.isDone)
                     yield return null;
+
+                if (newBooklist.error != null)
+                {
+                    result(versionFile.Exists && GetListDataFromText(GetLocalVersionData(localFolderPath)) != null);
+                    yield break;
+                }
 
                 if (!versionFile.Exists) //version file이 없다면
                 {
@@ -182,7 +188,15 @@ namespace ZaldeVik.Util.Patcher
 
         static JToken GetListDataFromText(string versionText)
         {
-            JObject versionObject = JObject.Parse(versionText);
+            JObject versionObject;
+            try
+            {
+                versionObject = JObject.Parse(versionText);
+            }
+            catch (JsonReaderException)
+            {
+                return null;
+            }
             JToken listData;
             if (versionObject.TryGetValue("listdata", out listData))
             {
@@ -277,7 +291,7 @@ namespace ZaldeVik.Util.Patcher
             {
                 if (EnableInternet())
                 {
-                    UnityWebRequest uwr = new UnityWebRequest(data.url, UnityWebRequest.kHttpVerbGET);
+                    using UnityWebRequest uwr = new UnityWebRequest(data.url, UnityWebRequest.kHttpVerbGET);
                     uwr.downloadHandler = new DownloadHandlerFile(filePath);
                     yield return uwr.SendWebRequest();
 
