@@ -135,14 +135,26 @@ public class HomeTests
     [Fact]
     public void FirstRunSchedulesFiveRemindersInTheDeviceLanguageAndLogsUbidOnce()
     {
-        Home(lang: "Korean");
-        Host.Seconds(0.6f);
+        OnThaiCalendar(() =>
+        {
+            Home(lang: "Korean");
+            Host.Seconds(0.6f);
+        });
         Assert.Equal(new[] { 1, 2, 3, 7, 14 }, Host.Notifications.Select(n => (int)Math.Round(n.Delay.TotalDays)));
         Assert.Equal("후~ 후~ 풍선을 크게 불 수 있게 도와주세요!", Host.Notifications[1].Message);
         Assert.Contains("\"ubid\"", File.ReadAllText(Path.Combine(Dir, "send_failed_event.json")));
+        Assert.Contains("\"" + DateTime.Now.Year + "-", File.ReadAllText(Path.Combine(Dir, "send_failed_event.json")));
         Home(false, "Korean");
         Host.Seconds(1f);
         Assert.Empty(Host.Notifications);
+    }
+
+    /// <summary>Runs a step on a phone whose calendar is the Thai Buddhist one (543 years ahead).</summary>
+    static void OnThaiCalendar(Action step)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try { step(); } finally { CultureInfo.CurrentCulture = culture; }
     }
 
     static void Write(string events)
@@ -231,11 +243,11 @@ public class HomeTests
     }
 
     [Fact]
-    public void ExposeTypesCountShowsUntilOkOrReturnAfterTheirPeriod()
+    public void ExposeTypesCountShowsUntilOkOrReturnAfterTheirPeriodOnAnyCalendar()
     {
         Host.Reset();
         Write(string.Join(",", Ev("t", value: 2), Ev("u", type: "until_ok"), Ev("p", type: "period", value: 0)));
-        Assert.Equal("t", Show(false));
+        OnThaiCalendar(() => Assert.Equal("t", Show(false)));
         Assert.InRange(Hours("t"), 0.98, 1.0);
         Assert.Equal("u", Show(false));
         Assert.Equal("p", Show());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace ZaldeVik.Util.Patcher
@@ -18,7 +19,7 @@ namespace ZaldeVik.Util.Patcher
             this.name = name;
             // Local time with no zone, formatted when the event is built, so retried events keep
             // their original time.
-            this.time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            this.time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             this.data = data;
         }
     }

@@ -67,7 +67,7 @@ namespace ZaldeVik.Util.Patcher
             /// </summary>
             public static string DateToString(DateTime date)
             {
-                return date.ToString("yyyyMMddHHmmss");
+                return date.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
 
             /// <summary>
