@@ -393,6 +393,7 @@ namespace ZaldeVik.Util.Patcher
                         }
                         else
                         {
+                            Sc_PopupController.Instance.SetActiveState(false);
                             continue;
                         }
                         Debug.Log(imageUrl);
@@ -403,6 +404,7 @@ namespace ZaldeVik.Util.Patcher
                         if (imageWww.error != null)
                         {
                             Debug.LogError(imageWww.error);
+                            Sc_PopupController.Instance.SetActiveState(false);
                             continue;
                         }
                         // The size 0×0 is only a placeholder; LoadImageIntoTexture resizes the
