@@ -176,11 +176,11 @@ namespace ZaldeVik.Util.Patcher {
                 eventLogDic.Add("time", eventLog.time);
 
                 // Extra data keys are added at the same level as "event" and "time"; a key named
-                // "event" or "time" makes Add throw.
+                // "event" or "time" is skipped, so the event keeps its own name and time.
                 if (eventLog.data != null)
                     foreach (var data in eventLog.data)
                     {
-                        eventLogDic.Add(data.Key, data.Value);
+                        eventLogDic.TryAdd(data.Key, data.Value);
                     }
 
                 eventLogDicList.Add(eventLogDic);
@@ -212,11 +212,17 @@ namespace ZaldeVik.Util.Patcher {
         }
 
         /// <summary>
-        /// Overwrites the file, so the saved list must already contain every pending event; this
-        /// holds because the send merged the old file's events before sending.
+        /// The send merged the old file's events before sending, so a file found here now was
+        /// saved by another send that failed meanwhile: its events are kept with this list.
         /// </summary>
         static void SaveFailedLog(List<EventLog> eventLogList)
         {
+            FileInfo failedEventLogListFileInfo = new FileInfo(Path.Combine(PatchManager.localFolderPath, failedEventLogListFile));
+            if (failedEventLogListFileInfo.Exists && failedEventLogListFileInfo.Length > 0)
+            {
+                eventLogList.AddRange(JObject.Parse(File.ReadAllText(failedEventLogListFileInfo.FullName))["failed_event"].ToObject<List<EventLog>>());
+            }
+
             JObject failedEventLogObject = new JObject();
             JToken data = JToken.FromObject(eventLogList);
             failedEventLogObject.Add("failed_event", data);
