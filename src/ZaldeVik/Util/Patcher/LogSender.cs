@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Net;
 using System.Text;
 
 namespace ZaldeVik.Util.Patcher {
@@ -189,12 +190,11 @@ namespace ZaldeVik.Util.Patcher {
             jo.Add("log", JToken.FromObject(eventLogDicList));
             string json = jo.ToString();
 
-            // The JSON is sent raw after "data=" without URL encoding, although the header
-            // declares form encoding.
-            string body = string.Format("data={0}", json);
+            // The JSON is form-encoded after "data=", as the header declares.
+            string body = string.Format("data={0}", WebUtility.UrlEncode(json));
             byte[] bodyRaw = Encoding.UTF8.GetBytes(body);
 
-            UnityWebRequest request = new UnityWebRequest(url, "POST");
+            using UnityWebRequest request = new UnityWebRequest(url, "POST");
             request.uploadHandler = new UploadHandlerRaw(bodyRaw);
             request.downloadHandler = new DownloadHandlerBuffer();
             request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
