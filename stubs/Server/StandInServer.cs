@@ -1,8 +1,7 @@
 // Stand-in for the app's servers (patch and version files, content lists, videos, event images,
 // more-apps data and icons, the event log, push registration), not rebuilt. One Kestrel program on
 // 127.0.0.1 that the app reaches as its HTTP proxy: a GET for http://<host>/<path> answers the file
-// <content>/<host>/<path>; a POST (a form with its fields decoded) is recorded as the next numbered
-// file in <record>/<host>/<path>/.
+// <content>/<host>/<path>; a POST is recorded as the next numbered file in <record>/<host>/<path>/.
 using System;
 using System.IO;
 using System.Linq;
@@ -62,16 +61,7 @@ namespace Server
             if (context.Request.Method == "POST")
             {
                 MemoryStream body = new MemoryStream();
-                if (context.Request.HasFormContentType)
-                {
-                    // A form is recorded as a server reads it: each field decoded.
-                    IFormCollection form = await context.Request.ReadFormAsync();
-                    body.Write(System.Text.Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => f.Key + "=" + f.Value))));
-                }
-                else
-                {
-                    await context.Request.Body.CopyToAsync(body);
-                }
+                await context.Request.Body.CopyToAsync(body);
                 lock (recording)
                 {
                     string folder = Path.Combine(record, host, path);

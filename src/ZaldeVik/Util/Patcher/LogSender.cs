@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
-using System.Net;
 using System.Text;
 
 namespace ZaldeVik.Util.Patcher {
@@ -190,8 +189,9 @@ namespace ZaldeVik.Util.Patcher {
             jo.Add("log", JToken.FromObject(eventLogDicList));
             string json = jo.ToString();
 
-            // The JSON is form-encoded after "data=", as the header declares.
-            string body = string.Format("data={0}", WebUtility.UrlEncode(json));
+            // The JSON is sent raw after "data=" without URL encoding, although the header
+            // declares form encoding.
+            string body = string.Format("data={0}", json);
             byte[] bodyRaw = Encoding.UTF8.GetBytes(body);
 
             using UnityWebRequest request = new UnityWebRequest(url, "POST");
