@@ -84,7 +84,6 @@ namespace ZaldeVik.Util {
                     permission = AndroidPermissionString.Mic;
                     break;
                 case (SSPermissionDefine.Notification):
-                    result(false);
                     return;
             }              
 
