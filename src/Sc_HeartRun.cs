@@ -281,8 +281,8 @@ public class Sc_HeartRun : Sc_BaseFW
                 fTouchFactor -= 0.0015f;
                 fTouchFactor = Mathf.Clamp(fTouchFactor, 0, fMaxSpeed);
 
-                // At 0.003 or less the baby goes back to walking and the runner's animation speed
-                // resets to 1.
+                // At 0.003 or less the baby goes back to walking and the runner's and the heart's
+                // animation speeds reset to 1.
                 if (fTouchFactor <= 0.003f)
                 {
                     if (!walkerAni.gameObject.activeSelf)
@@ -294,6 +294,7 @@ public class Sc_HeartRun : Sc_BaseFW
                         runnerAni.speed = 1f;
                         heartAni.Rebind();
                         heartAni.Play("gm07_heartBeat_walk");
+                        heartAni.speed = 1f;
                     }
                 }
                 else
@@ -322,9 +323,9 @@ public class Sc_HeartRun : Sc_BaseFW
                             lstFaceObj[3].SetActive(false);
                         }
                     }
-                    // Slows the runner on each idle round above the walk threshold and makes the
-                    // heartbeat match.
-                    runnerAni.speed -= fAniSpeedFactor;
+                    // Slows the runner on each idle round above the walk threshold, never below
+                    // the walk's 1, and makes the heartbeat match.
+                    runnerAni.speed = Mathf.Max(runnerAni.speed - fAniSpeedFactor, 1f);
                     heartAni.speed = runnerAni.speed;
                 }
 

@@ -88,7 +88,7 @@ public class Games3Tests
     }
 
     [Fact]
-    public void HeartRunIgnoresTapsBesideTheHeartAndSlowsToAWalkWhenIdle()
+    public void HeartRunIgnoresTapsBesideTheHeartAndSlowsToAWalkWhenIdleButNoSlowerWhenTappedSlowly()
     {
         GameObject[] o = null;
         Play.NewRun("HeartGame", () => o = Heart());
@@ -99,6 +99,13 @@ public class Games3Tests
         Assert.True(o[2].activeSelf);
         Assert.True(Host.RunUntil(() => o[1].activeSelf, 5f));
         Assert.True(!o[2].activeSelf && Is(o[0], "gm07_heartBeat_walk"));
+        for (int i = 0; i < 12; i++)
+        {
+            Host.Tap(Play.At(o[0]));
+            Host.Seconds(3f);
+            Assert.True(o[0].GetComponent<Animator>().speed >= 1f);
+        }
+        Assert.True(o[2].activeSelf);
     }
 
     static GameObject[] Digestion()
