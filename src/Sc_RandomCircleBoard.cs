@@ -106,8 +106,8 @@ public class Sc_RandomCircleBoard : Sc_BaseFW
         nTargetBoardIndex = -1;
         nNonTargetBoardIndex = -1;
 
-        // An all-zero quaternion is not a unit rotation; it is written here and before each spin.
-        circleBoard.transform.rotation = new Quaternion(0.0f, 0.0f, 0.0f, 0.0f);
+        // The wheel is set upright here and before each spin.
+        circleBoard.transform.rotation = Quaternion.identity;
 
         for (int i = 0; i < lstAnswerObjsL.Count; i++)
         {
@@ -148,7 +148,7 @@ public class Sc_RandomCircleBoard : Sc_BaseFW
                         return;
 
 					sceneState = SceneState.Normal;
-                    circleBoard.transform.rotation = new Quaternion(0.0f, 0.0f, 0.0f, 0.0f);
+                    circleBoard.transform.rotation = Quaternion.identity;
 
                     bool isSame = true;
 
