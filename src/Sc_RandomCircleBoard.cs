@@ -40,10 +40,14 @@ public class Sc_RandomCircleBoard : Sc_BaseFW
 
     public override void Init()
     {
-        // A second Init only resets the round; the scene lookups and lists from the first call are
-        // kept.
+        // A second Init starts a new session: the used parts, the round counter and the scene's
+        // sounds (the stamp moved them to the popup's) start over; the scene lookups and lists from
+        // the first call are kept.
         if (lstAnswerResults != null && diAnswerIndex != null)
         {
+            lstBeforeTargetIndex.Clear();
+            nGameStage = 3;
+            eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
             ResetFW();
             return;
         }
@@ -474,7 +478,8 @@ public class Sc_RandomCircleBoard : Sc_BaseFW
         // ResetFW restarts the guide hand and waits for the next spin.
         ResetFW();
 
-        // The stamp is given after the third correct answer; the counter is not reset here.
+        // The stamp is given after the third correct answer; the counter starts again only at a new
+        // session's Init.
         if (--nGameStage == 0)
         {
             ActiveStamp();

@@ -155,22 +155,30 @@ public class Games1Tests
     }
 
     [Fact]
-    public void WheelAsksThreeNewPartsOfAPaidUserAndOpensTheStamp()
+    public void WheelAsksThreeNewPartsOfAPaidUserAndOpensTheStampInEachSession()
     {
         Play.NewRun("RandomCircleBoard", Wheel);
         Sc_SceneManager.Instance.Purchasing();
-        bool[] asked = new bool[5];
-        for (int round = 0; round < 3; round++)
+        Sc_SceneManager.Instance.SetStampCount(4);
+        for (int session = 0; session < 2; session++)
         {
-            int t = Spin(out GameObject right, out _);
-            Assert.False(asked[t]);
-            asked[t] = true;
-            Host.Tap(Play.At(right));
-            Assert.True(Is(right, right.name + "_o"));
-            Assert.True(Host.RunUntil(() => results[t].activeSelf, 10f));
-            Assert.True(Host.RunUntil(() => !right.activeSelf, 10f));
+            if (session == 1)
+            {
+                Play.Replay();
+            }
+            bool[] asked = new bool[5];
+            for (int round = 0; round < 3; round++)
+            {
+                int t = Spin(out GameObject right, out _);
+                Assert.False(asked[t]);
+                asked[t] = true;
+                Host.Tap(Play.At(right));
+                Assert.True(Is(right, right.name + "_o"));
+                Assert.True(Host.RunUntil(() => results[t].activeSelf, 10f));
+                Assert.True(Host.RunUntil(() => !right.activeSelf, 10f));
+            }
+            Assert.True(Play.UntilOpen("PopupStamp"));
         }
-        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]

@@ -3,6 +3,7 @@ using Example;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Xunit;
 
 /// <summary>Starting runs and touching objects, as the player and the engine would.</summary>
 public static class Play
@@ -55,5 +56,16 @@ public static class Play
     public static bool UntilOpen(string popup, float maxSeconds = 30f)
     {
         return Host.RunUntil(() => Sc_PopupController.Instance.GetPopupActiveState(popup), maxSeconds);
+    }
+
+    /// <summary>
+    /// After a round won on the fifth stamp: waits for the sticker choice, which keeps the scene,
+    /// closes it and starts the game again through its own Init.
+    /// </summary>
+    public static void Replay()
+    {
+        Assert.True(UntilOpen("PopupSticker"));
+        Sc_PopupController.Instance.ClosePopupByName("PopupSticker");
+        Sc_SceneManager.Instance.framework.Init();
     }
 }
