@@ -44,6 +44,11 @@ public class Sc_LungBalloon : Sc_BaseFW
     public override void ResetFW()
     {
         sceneState = SceneState.Ready;
+        // A new round starts at the first stage, with the child animated and the scene's sounds
+        // (the stamp moved them to the popup's).
+        nStage = 1;
+        kidAni.enabled = true;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
 
         GameObject bp = GameObject.Find("BalloonSprites");
         GameObject bep = GameObject.Find("BalloonESprites");

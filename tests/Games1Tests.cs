@@ -233,9 +233,10 @@ public class Games1Tests
     }
 
     [Fact]
-    public void EveryFifthBlowGrowsTheBalloonAndTheFourthStagePopsIt()
+    public void EveryFifthBlowGrowsTheBalloonAndTheFourthStagePopsItAlsoInAReplay()
     {
         StartBalloon();
+        Sc_SceneManager.Instance.SetStampCount(4);
         string[] stages = { "1st", "2nd", "3rd", "4th" };
         for (int i = 0; i < 20; i++)
         {
@@ -246,6 +247,19 @@ public class Games1Tests
         Assert.True(Play.UntilOpen("PopupStamp"));
         GameObject confetti = GameObject.Find("ConfettiParticleSystem");
         Assert.True(confetti.GetComponent<ParticleSystem>().isPlaying);
+
+        Play.Replay();
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Host.Seconds(1.1f);
+        Host.Tap(Host.ScreenPoint(new Vector3(5f, -3f, 0f)));
+        Host.Seconds(1.1f);
+        for (int i = 0; i < 20; i++)
+        {
+            Host.Tap(Play.At(balloon));
+            Assert.True(Is(kid, "gm03_ch_" + stages[i / 5] + (i % 5 == 4 ? "_up" : "_t")));
+            Host.Seconds(0.8f);
+        }
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
