@@ -99,6 +99,8 @@ public class Sc_BandGame : Sc_BaseFW
     public override void ResetFW()
     {
         dragObj = null;
+        // A new round takes bands again, also after the stamp of the last one.
+        sceneState = SceneState.Normal;
 
         foreach (GameObject band in lstBand)
         {
@@ -108,6 +110,12 @@ public class Sc_BandGame : Sc_BaseFW
         foreach (GameObject bandTarget in lstBandTarget)
         {
             bandTarget.SetActive(true);
+        }
+
+        // No band is on the body until one is placed in this round.
+        foreach (GameObject spot in diTarget.Values)
+        {
+            spot.GetComponent<SpriteRenderer>().enabled = false;
         }
 
         // With fewer than three targets the random picks below could never finish, so the reset

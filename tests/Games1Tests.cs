@@ -77,9 +77,10 @@ public class Games1Tests
     }
 
     [Fact]
-    public void BandDroppedOnItsTargetGoesOnTheBodyAndTheLastOneOpensTheStamp()
+    public void BandDroppedOnItsTargetGoesOnTheBodyAndTheLastOneOpensTheStampAlsoInAReplay()
     {
         Play.NewRun("BandGame", Bands);
+        Sc_SceneManager.Instance.SetStampCount(4);
         Assert.Single(targets, g => g.activeSelf);
         int t = GrabAndMove(Vector3.zero);
 
@@ -92,6 +93,11 @@ public class Games1Tests
         Assert.True(Is(kid, "gm01_ch_drop"));
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.True(Is(kid, "gm01_ch_stop"));
+
+        Play.Replay();
+        Assert.DoesNotContain(spots, s => s.GetComponent<SpriteRenderer>().enabled);
+        GrabAndMove(Vector3.zero);
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
