@@ -20,6 +20,7 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
 
     GameObject pickObj;
     GameObject resultObj;
+    GameObject boneBg;
 
     bool isDragScroll;
     bool isAniDrop;
@@ -30,6 +31,14 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
     {
         if (lstPuzzleTarget != null)
         {
+            // A replay puts every piece back in the tray, each slot in its place from the first
+            // round's start.
+            foreach (Transform slot in scroll.slotGroup)
+            {
+                slot.gameObject.SetActive(true);
+                slot.GetChild(0).gameObject.SetActive(true);
+            }
+            scroll.Reposition();
             ResetFW();
             return;
         }
@@ -48,6 +57,7 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
 
         pickObj = GameObject.Find("PickedPiece");
         resultObj = GameObject.Find("Result");
+        boneBg = GameObject.Find("gm05_boneBg");
 
         collisionDetect = pickObj.GetComponent<Sc_CollisionDetect>();
         collisionDetect.SetTagList(new List<string>() { "Target" } );
@@ -65,6 +75,7 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
         foreach(GameObject obj in lstPuzzleTarget)
         {
             obj.transform.GetChild(0).GetComponent<SpriteRenderer>().enabled = false;
+            obj.transform.GetChild(0).GetComponent<BoxCollider2D>().enabled = true;
         }
 
         // Stops toggle, intro and result coroutines left from a previous round before the flags
@@ -79,6 +90,12 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
 
         pickObj.SetActive(false);
         resultObj.SetActive(false);
+        // The result hid the outlines and the background and the stamp took the touches and the
+        // scene's sounds; a new round has them all back.
+        puzzleTarget.SetActive(true);
+        boneBg.SetActive(true);
+        sceneState = SceneState.Ready;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
 
         StartCoroutine(AniCorFrist());
     }

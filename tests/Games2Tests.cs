@@ -150,9 +150,10 @@ public class Games2Tests
     }
 
     [Fact]
-    public void SkeletonTrayScrollsGlidesAndSpringsAndPlacedBonesOpenTheStamp()
+    public void SkeletonTrayScrollsGlidesAndSpringsAndPlacedBonesOpenTheStampAlsoInAReplay()
     {
         Play.NewRun("SkeltonPuzzle", Skeleton);
+        Sc_SceneManager.Instance.SetStampCount(4);
         Host.Seconds(1.1f);
         Host.Down(At(6f, 2f));
         Host.Move(At(6f, 2.5f));
@@ -183,6 +184,14 @@ public class Games2Tests
         Assert.True(Heard("SoundManager_8"));
         Assert.False(GameObject.Find("PuzzleTargetGroup"));
         Assert.True(GameObject.Find("Result"));
+
+        Play.Replay();
+        for (int i = 0; i < 3; i++)
+        {
+            Place(i, i);
+        }
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
