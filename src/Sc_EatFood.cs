@@ -18,6 +18,9 @@ public class Sc_EatFood : Sc_BaseFW
 
     List<GameObject> lstFood;
     List<GameObject> lstEnemy;
+    List<Vector3> lstFoodFirstPos;
+    List<Vector3> lstFoodFirstScale;
+    List<Vector3> lstEnemyFirstScale;
     GameObject deadEffect;
 
     //애니메이션 종류
@@ -59,12 +62,16 @@ public class Sc_EatFood : Sc_BaseFW
 
             nFoodCount = 5;
             lstFood = new List<GameObject>();
+            lstFoodFirstPos = new List<Vector3>();
+            lstFoodFirstScale = new List<Vector3>();
 
             Transform tempTrans = GameObject.Find("FoodSpriteGroup").transform;
             for (int i = 0; i < nFoodCount; i++)
             {
                 var obj = GameObject.Find("gm06_food_" + i);
                 lstFood.Add(obj);
+                lstFoodFirstPos.Add(obj.transform.position);
+                lstFoodFirstScale.Add(obj.transform.localScale);
                 // Each child of FoodSpriteGroup must have at least two children. Random.Range with
                 // ints excludes the upper bound, so this picks child 0 or 1.
                 lstFood[i].GetComponent<SpriteRenderer>().sprite = tempTrans.GetChild(i).GetChild(Random.Range(0, 2)).GetComponent<SpriteRenderer>().sprite;
@@ -72,10 +79,12 @@ public class Sc_EatFood : Sc_BaseFW
 
             Transform enemySpriteGroup = GameObject.Find("EnemyGroup").transform;
             lstEnemy = new List<GameObject>();
+            lstEnemyFirstScale = new List<Vector3>();
 
             foreach (Transform item in enemySpriteGroup)
             {
                 lstEnemy.Add(item.gameObject);
+                lstEnemyFirstScale.Add(item.localScale);
             }
             // Set from the number of EnemyGroup children. Each germ tap lowers it, and the result
             // screen starts when it reaches zero.
@@ -103,6 +112,25 @@ public class Sc_EatFood : Sc_BaseFW
 
     public override void ResetFW()
     {
+        // A new round starts with every piece whole in its place and animated, the germs at their
+        // first size and hittable, the mouth taking food and the scene's sounds (the stamp moved
+        // them to the popup's).
+        nFoodCount = lstFood.Count;
+        nEnemyCount = lstEnemy.Count;
+        for (int i = 0; i < lstFood.Count; i++)
+        {
+            lstFood[i].transform.position = lstFoodFirstPos[i];
+            lstFood[i].transform.localScale = lstFoodFirstScale[i];
+            lstFood[i].GetComponent<Animator>().enabled = true;
+        }
+        for (int i = 0; i < lstEnemy.Count; i++)
+        {
+            lstEnemy[i].transform.localScale = lstEnemyFirstScale[i];
+            lstEnemy[i].transform.GetChild(0).GetComponent<Collider2D>().enabled = true;
+        }
+        mouthObj.GetComponent<Collider2D>().enabled = true;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
+
         StartCoroutine(AniCorFirst());
     }
 

@@ -239,29 +239,40 @@ public class Games2Tests
     }
 
     [Fact]
-    public void FeedingFiveFoodsThenTappingTheGermBringsTheCleanBabyAndTheStamp()
+    public void FeedingFiveFoodsThenTappingTheGermBringsTheCleanBabyAndTheStampAlsoInAReplay()
     {
         Play.NewRun("EatFood", Feeding);
-        Host.Seconds(2f);
-        Assert.True(mouth.activeSelf && !baby.activeSelf);
-        string[] bites = { "eat", "eat", "dirt01", "dirt02", "dirt03" };
-        for (int i = 0; i < 5; i++)
+        Sc_SceneManager.Instance.SetStampCount(4);
+        for (int round = 0; round < 2; round++)
         {
-            Play.Drag(foods[i], mouth.transform.position, 3);
-            Assert.True(Is(mouth, "gm06_mouth_" + bites[i]));
-            Host.Seconds(1.2f);
-            Assert.True(foods[i].transform.localScale.magnitude < 0.1f);
-        }
+            if (round == 1)
+            {
+                Play.Replay();
+            }
+            Host.Seconds(2f);
+            Assert.True(mouth.activeSelf && !baby.activeSelf);
+            string[] bites = { "eat", "eat", "dirt01", "dirt02", "dirt03" };
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.True(foods[i].transform.position.y == -3f && foods[i].transform.localScale == Vector3.one && foods[i].GetComponent<Animator>().enabled);
+                Play.Drag(foods[i], mouth.transform.position, 3);
+                Assert.True(Is(mouth, "gm06_mouth_" + bites[i]));
+                Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+                Host.Seconds(1.2f);
+                Assert.True(foods[i].transform.localScale.magnitude < 0.1f);
+            }
 
-        Assert.True(Host.RunUntil(() => germ.activeSelf, 2f));
-        Host.Seconds(0.8f);
-        Assert.True(Heard("en_1"));
-        Host.Tap(Play.At(germ));
-        Assert.True(Is(germ, "germ_out"));
-        Assert.True(Play.UntilOpen("PopupStamp"));
-        Assert.False(germ.activeSelf || mouth.activeSelf);
-        Assert.True(Is(baby, "gm06_ch_end"));
-        Assert.True(Heard("SoundManager_4") && Heard("SoundManager_6"));
+            Assert.True(Host.RunUntil(() => germ.activeSelf, 2f));
+            Host.Seconds(0.8f);
+            Assert.True(Heard("en_1"));
+            Assert.InRange(germ.transform.localScale.x, 0.9f, 1.1f);
+            Host.Tap(Play.At(germ));
+            Assert.True(Is(germ, "germ_out"));
+            Assert.True(Play.UntilOpen("PopupStamp"));
+            Assert.False(germ.activeSelf || mouth.activeSelf);
+            Assert.True(Is(baby, "gm06_ch_end"));
+            Assert.True(Heard("SoundManager_4") && Heard("SoundManager_6"));
+        }
     }
 
     [Fact]
