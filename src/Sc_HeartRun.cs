@@ -46,6 +46,7 @@ public class Sc_HeartRun : Sc_BaseFW
     List<Vector3> lstFloorFirstScale;
 
     IEnumerator cor;
+    IEnumerator idleCor;
 
     float fTouchFactor;
     float fCurrentDistance;
@@ -146,13 +147,27 @@ public class Sc_HeartRun : Sc_BaseFW
 
     public override void ResetFW()
     {
+        // A new run starts at the start line with no speed, takes taps again (also after the
+        // finish and its stamp) and plays the scene's sounds (the stamp moved them to the popup's).
+        sceneState = SceneState.Ready;
+        isEnd = false;
+        isAni = false;
+        fCurrentDistance = 0f;
+        fTouchFactor = 0f;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
         goalObj.SetActive(false);
 
-        // The handle is kept so AniCorFinish can stop the scrolling.
+        // The handles are kept so AniCorFinish can stop the scrolling and a reset during a run
+        // stops the old scrolling and idle loop.
+        if (cor != null)
+            StopCoroutine(cor);
         cor = MapCorTree();
         StartCoroutine(cor);
 
-        StartCoroutine(IdleCor());
+        if (idleCor != null)
+            StopCoroutine(idleCor);
+        idleCor = IdleCor();
+        StartCoroutine(idleCor);
     }
 
     public override void TouchBeganEvent()
@@ -465,7 +480,7 @@ public class Sc_HeartRun : Sc_BaseFW
 
     IEnumerator AniCorFinish()
     {
-        // Left set for good, so no more taps are accepted after the finish.
+        // Left set until the next reset, so no more taps are accepted after the finish.
         isAni = true;
         WaitForSeconds wait = new WaitForSeconds(0.5f);
 

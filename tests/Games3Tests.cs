@@ -64,10 +64,11 @@ public class Games3Tests
     }
 
     [Fact]
-    public void HeartRunSpeedsUpWithHeartTapsAndEndsAtTheGoal()
+    public void HeartRunSpeedsUpWithHeartTapsAndEndsAtTheGoalAlsoInAReplay()
     {
         GameObject[] o = null;
         Play.NewRun("HeartGame", () => o = Heart());
+        Sc_SceneManager.Instance.SetStampCount(4);
         GameObject heart = o[0], walk = o[1], run = o[2];
         Host.Tap(Play.At(heart));
         Assert.True(walk.activeSelf);
@@ -85,6 +86,17 @@ public class Games3Tests
         Assert.Equal(new Vector3(-4f, -3f, 0f), GameObject.Find("GrassL").transform.position);
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.True(o[3].activeSelf && walk.activeSelf && Is(walk, "gm07_fin"));
+
+        Play.Replay();
+        Host.Tap(Play.At(heart));
+        for (int i = 0; i < 20; i++)
+        {
+            Host.Frame(25);
+            Host.Tap(Play.At(heart));
+        }
+        Assert.False(o[3].activeSelf);
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
