@@ -39,10 +39,12 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
     private List<EnemyInfo> lstEnemy;
     private List<Transform> lstEnemyTrans;
+    private Dictionary<GameObject, Vector3> diEnemyScale;
 
     private GameObject player;
     private GameObject playerAttack;
     private GameObject deadEffect;
+    private GameObject guideObj;
     private Animator playerAni;
 
     private Transform turnBackTrans;
@@ -70,6 +72,10 @@ public class Sc_ImmuneSystem : Sc_BaseFW
             foreach (Transform child in enemies)
                 lstEnemy.Add(new EnemyInfo(child.gameObject, new Vector2(0, Mathf.Pow(-1,Random.Range(0,2)))));
 
+            diEnemyScale = new Dictionary<GameObject, Vector3>();
+            foreach (Transform child in enemies)
+                diEnemyScale.Add(child.gameObject, child.localScale);
+
             Transform posGroup = GameObject.Find("EnemyPosGroup").transform;
             lstEnemyTrans = new List<Transform>();
             foreach (Transform child in posGroup)
@@ -87,6 +93,10 @@ public class Sc_ImmuneSystem : Sc_BaseFW
             deadEffect = GameObject.Find("DeadEffect");
             deadEffect.SetActive(false);
 
+            // Kept, as the guide is hidden at the end of each intro and Find sees active objects
+            // only.
+            guideObj = GameObject.Find("Guide");
+
             // Dragging is limited to the middle 70% of the screen, e.g. x from 144 to 816 on a
             // 960-wide screen.
             vMinScreenSize = new Vector2(Screen.width * 0.15f, Screen.height * 0.15f);
@@ -103,6 +113,8 @@ public class Sc_ImmuneSystem : Sc_BaseFW
         foreach (EnemyInfo enemy in lstEnemy)
         {
             EnemyInfo temp = new EnemyInfo(enemy.obj, new Vector2(0, Mathf.Pow(-1, Random.Range(0, 2))));
+            // Every germ starts the round from its size in the scene.
+            temp.obj.transform.localScale = diEnemyScale[temp.obj];
 
             // Only the first nFirstEnemyCount germs start visible, one per EnemyPosGroup child, so
             // EnemyPosGroup needs at least 8 children. The rest stay hidden until a germ dies.
@@ -110,10 +122,11 @@ public class Sc_ImmuneSystem : Sc_BaseFW
             {
                 Transform tran = temp.obj.transform;
                 temp.obj.SetActive(true);
+                // A germ hit in an earlier round has its collider off.
+                temp.obj.GetComponent<Collider2D>().enabled = true;
                 tran.position = lstEnemyTrans[i].position;
                 tran.rotation = lstEnemyTrans[i].rotation;
-                // Scale is multiplied, not set, so every reset shrinks the germ again by a factor
-                // between 0.7 and 1.
+                // Each reset sizes the germ at 0.7 to 1 times its size in the scene.
                 tran.localScale = tran.localScale * Random.Range(fEnemyScaleMin, fEnemyScaleMax);
 
                 i++;
@@ -124,6 +137,12 @@ public class Sc_ImmuneSystem : Sc_BaseFW
             }
         }
 
+        // The end of a round took the touches, the cell's collider and the scene's sounds (the
+        // stamp moved them to the popup's); a new round has them back and can end again.
+        sceneState = SceneState.Ready;
+        isEndGame = false;
+        collisionDetect.GetComponent<Collider2D>().enabled = true;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
         eventController.PlayAudio(Sc_SceneManager.Instance.GetLanguage());
 
         nDelEnemyCount = 0;
@@ -214,7 +233,7 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
     private IEnumerator AniCorFirst()
     {
-        GameObject guideObj = GameObject.Find("Guide");
+        guideObj.SetActive(true);
         Vector3 firstPos = guideObj.transform.position;
         // The guide hand slides toward a random spawn slot, offset slightly so it points at the
         // germ.

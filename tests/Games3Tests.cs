@@ -207,10 +207,11 @@ public class Games3Tests
     }
 
     [Fact]
-    public void ImmuneCellPunchesEveryGermWhileNewOnesGrow()
+    public void ImmuneCellPunchesEveryGermWhileNewOnesGrowAlsoInAReplay()
     {
         GameObject[] o = null;
         Play.NewRun("ImmuneGame", () => o = Immune());
+        Sc_SceneManager.Instance.SetStampCount(4);
         Host.Seconds(0.5f);
         Assert.True(Mathf.Abs(o[0].transform.position.y - 1f) > 0.05f);
         Host.Seconds(0.5f);
@@ -225,6 +226,21 @@ public class Games3Tests
         }
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.Equal(Vector3.one, o[9].transform.localScale);
+
+        Play.Replay();
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Assert.True(GameObject.Find("Guide"));
+        Assert.All(o[..8], g => Assert.InRange(g.transform.localScale.x, 0.7f, 1f));
+        Host.Seconds(1f);
+        Host.Down(Play.At(o[9]));
+        foreach (GameObject g in o[..9])
+        {
+            Assert.True(Host.RunUntil(() => g.activeSelf && g.GetComponent<BoxCollider2D>().enabled, 5f));
+            Host.Move(Play.At(g));
+            Host.Move(Play.At(g));
+            Host.Seconds(0.8f);
+        }
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
