@@ -6,6 +6,7 @@ public class Sc_DigestionProcess : Sc_BaseFW
 {
     private List<GameObject> lstFoods;
     private GameObject popObj;
+    private GameObject guideObj;
 
     private Transform turnBackTrans;
     private Dictionary<string, Animator> diAni;
@@ -71,6 +72,9 @@ public class Sc_DigestionProcess : Sc_BaseFW
         popObj = GameObject.Find("Pop");
         popObj.SetActive(false);
 
+        // Kept, as the guide is hidden at the end of each intro and Find sees active objects only.
+        guideObj = GameObject.Find("Guide");
+
         vMinScreenSize = new Vector2(Screen.width * 0.1f, Screen.height * 0.1f);
         vMaxScreenSize = new Vector2(Screen.width * 0.9f, Screen.height * 0.9f);
 
@@ -85,6 +89,16 @@ public class Sc_DigestionProcess : Sc_BaseFW
         // Ready keeps the guide hand looping in AniCorFirst until the first touch changes the
         // state.
         sceneState = SceneState.Ready;
+
+        // A new round has nothing held, the first food back at its start, the last food and the pop
+        // hidden, the mouth taking taps and the scene's sounds (the stamp moved them to the popup's).
+        dragObj = null;
+        lstFoods[0].SetActive(true);
+        lstFoods[0].transform.position = turnBackTrans.position;
+        lstFoods[2].SetActive(false);
+        diAni["Mouth"].gameObject.GetComponent<Collider2D>().enabled = true;
+        popObj.SetActive(false);
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
 
         // 스프라이트 까지 랜덤으로
         lstFoods[0].transform.Find("gm08_food_sprite").GetComponent<SpriteRenderer>().sprite =
@@ -197,7 +211,7 @@ public class Sc_DigestionProcess : Sc_BaseFW
     #region 코루틴 모음
     private IEnumerator AniCorFirst()
     {
-        GameObject guideObj = GameObject.Find("Guide");
+        guideObj.SetActive(true);
         Vector3 firstPos = guideObj.transform.position;
         Vector3 targetPos = diAni["Mouth"].gameObject.transform.position;
         targetPos = new Vector3(targetPos.x + 0.2f, targetPos.y - 0.25f, targetPos.z);

@@ -150,9 +150,10 @@ public class Games3Tests
     }
 
     [Fact]
-    public void DigestionSwallowsTheFoodAndMovesItOnOrganByOrgan()
+    public void DigestionSwallowsTheFoodAndMovesItOnOrganByOrganAlsoInAReplay()
     {
         GameObject[] o = StartDigestion();
+        Sc_SceneManager.Instance.SetStampCount(4);
         Host.Down(Play.At(o[0]));
         Host.Move(Play.At(o[3]));
         Host.Move(Play.At(o[3]));
@@ -165,6 +166,22 @@ public class Games3Tests
         Host.Tap(Play.At(o[5]));
         Host.Seconds(1f);
         Assert.False(o[7].activeSelf);
+        TapUntil(o[6], () => o[7].activeSelf);
+        Assert.True(Play.UntilOpen("PopupStamp"));
+
+        Play.Replay();
+        Assert.True(GameObject.Find("Guide") && !o[7].activeSelf && !o[2].activeSelf);
+        Host.Seconds(1f);
+        Host.Tap(Play.At(o[3]));
+        Host.Down(Play.At(o[0]));
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Host.Move(Play.At(o[3]));
+        Host.Move(Play.At(o[3]));
+        Host.Up();
+        TapUntil(o[3], () => Is(o[1], "gm08_food01_tap"));
+        TapUntil(o[4], () => Is(o[1], "gm08_food01_tap02"));
+        TapUntil(o[5], () => Is(o[2], "gm08_food02_tap"));
+        Assert.True(Host.RunUntil(() => Is(o[2], "gm08_food02_idle02"), 5f));
         TapUntil(o[6], () => o[7].activeSelf);
         Assert.True(Play.UntilOpen("PopupStamp"));
     }
