@@ -90,8 +90,9 @@ public class Sc_DigestionProcess : Sc_BaseFW
         // state.
         sceneState = SceneState.Ready;
 
-        // A new round has nothing held, the first food back at its start, the last food and the pop
-        // hidden, the mouth taking taps and the scene's sounds (the stamp moved them to the popup's).
+        // A new round has nothing held, the first food back at its start, the last food and the
+        // pop hidden, the mouth taking taps and the scene's sounds (the stamp moved them to the
+        // popup's).
         dragObj = null;
         lstFoods[0].SetActive(true);
         lstFoods[0].transform.position = turnBackTrans.position;
