@@ -50,6 +50,7 @@ public class Sc_ImmuneSystem : Sc_BaseFW
     private Transform turnBackTrans;
     private IEnumerator toggleCor;
     private IEnumerator punchCor;
+    private IEnumerator idleCor;
     private bool isAniDrop = false;
     private bool isPunch = false;
     private bool isEndGame = false;
@@ -147,7 +148,10 @@ public class Sc_ImmuneSystem : Sc_BaseFW
 
         nDelEnemyCount = 0;
         StartCoroutine(AniCorFirst());
-        StartCoroutine(AniCorEnemyIdle());
+        // One sway runs at a time; a new round stops the last round's.
+        if (idleCor != null)
+            StopCoroutine(idleCor);
+        StartCoroutine(idleCor = AniCorEnemyIdle());
     }
 
     public override void TouchBeganEvent()
