@@ -46,6 +46,7 @@ public class Sc_HeartRun : Sc_BaseFW
     List<Vector3> lstFloorFirstScale;
 
     IEnumerator cor;
+    IEnumerator idleCor;
 
     float fTouchFactor;
     float fCurrentDistance;
@@ -146,13 +147,27 @@ public class Sc_HeartRun : Sc_BaseFW
 
     public override void ResetFW()
     {
+        // A new run starts at the start line with no speed, takes taps again (also after the
+        // finish and its stamp) and plays the scene's sounds (the stamp moved them to the popup's).
+        sceneState = SceneState.Ready;
+        isEnd = false;
+        isAni = false;
+        fCurrentDistance = 0f;
+        fTouchFactor = 0f;
+        eventController.SetSoundManager(GameObject.Find("SoundManager").GetComponent<Sc_SoundManager>());
         goalObj.SetActive(false);
 
-        // The handle is kept so AniCorFinish can stop the scrolling.
+        // The handles are kept so AniCorFinish can stop the scrolling and a reset during a run
+        // stops the old scrolling and idle loop.
+        if (cor != null)
+            StopCoroutine(cor);
         cor = MapCorTree();
         StartCoroutine(cor);
 
-        StartCoroutine(IdleCor());
+        if (idleCor != null)
+            StopCoroutine(idleCor);
+        idleCor = IdleCor();
+        StartCoroutine(idleCor);
     }
 
     public override void TouchBeganEvent()
@@ -281,8 +296,8 @@ public class Sc_HeartRun : Sc_BaseFW
                 fTouchFactor -= 0.0015f;
                 fTouchFactor = Mathf.Clamp(fTouchFactor, 0, fMaxSpeed);
 
-                // At 0.003 or less the baby goes back to walking and the runner's animation speed
-                // resets to 1.
+                // At 0.003 or less the baby goes back to walking and the runner's and the heart's
+                // animation speeds reset to 1.
                 if (fTouchFactor <= 0.003f)
                 {
                     if (!walkerAni.gameObject.activeSelf)
@@ -294,6 +309,7 @@ public class Sc_HeartRun : Sc_BaseFW
                         runnerAni.speed = 1f;
                         heartAni.Rebind();
                         heartAni.Play("gm07_heartBeat_walk");
+                        heartAni.speed = 1f;
                     }
                 }
                 else
@@ -322,9 +338,9 @@ public class Sc_HeartRun : Sc_BaseFW
                             lstFaceObj[3].SetActive(false);
                         }
                     }
-                    // Slows the runner on each idle round above the walk threshold and makes the
-                    // heartbeat match.
-                    runnerAni.speed -= fAniSpeedFactor;
+                    // Slows the runner on each idle round above the walk threshold, never below
+                    // the walk's 1, and makes the heartbeat match.
+                    runnerAni.speed = Mathf.Max(runnerAni.speed - fAniSpeedFactor, 1f);
                     heartAni.speed = runnerAni.speed;
                 }
 
@@ -464,7 +480,7 @@ public class Sc_HeartRun : Sc_BaseFW
 
     IEnumerator AniCorFinish()
     {
-        // Left set for good, so no more taps are accepted after the finish.
+        // Left set until the next reset, so no more taps are accepted after the finish.
         isAni = true;
         WaitForSeconds wait = new WaitForSeconds(0.5f);
 

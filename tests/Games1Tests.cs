@@ -77,9 +77,10 @@ public class Games1Tests
     }
 
     [Fact]
-    public void BandDroppedOnItsTargetGoesOnTheBodyAndTheLastOneOpensTheStamp()
+    public void BandDroppedOnItsTargetGoesOnTheBodyAndTheLastOneOpensTheStampAlsoInAReplay()
     {
         Play.NewRun("BandGame", Bands);
+        Sc_SceneManager.Instance.SetStampCount(4);
         Assert.Single(targets, g => g.activeSelf);
         int t = GrabAndMove(Vector3.zero);
 
@@ -92,6 +93,11 @@ public class Games1Tests
         Assert.True(Is(kid, "gm01_ch_drop"));
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.True(Is(kid, "gm01_ch_stop"));
+
+        Play.Replay();
+        Assert.DoesNotContain(spots, s => s.GetComponent<SpriteRenderer>().enabled);
+        GrabAndMove(Vector3.zero);
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
@@ -155,22 +161,30 @@ public class Games1Tests
     }
 
     [Fact]
-    public void WheelAsksThreeNewPartsOfAPaidUserAndOpensTheStamp()
+    public void WheelAsksThreeNewPartsOfAPaidUserAndOpensTheStampInEachSession()
     {
         Play.NewRun("RandomCircleBoard", Wheel);
         Sc_SceneManager.Instance.Purchasing();
-        bool[] asked = new bool[5];
-        for (int round = 0; round < 3; round++)
+        Sc_SceneManager.Instance.SetStampCount(4);
+        for (int session = 0; session < 2; session++)
         {
-            int t = Spin(out GameObject right, out _);
-            Assert.False(asked[t]);
-            asked[t] = true;
-            Host.Tap(Play.At(right));
-            Assert.True(Is(right, right.name + "_o"));
-            Assert.True(Host.RunUntil(() => results[t].activeSelf, 10f));
-            Assert.True(Host.RunUntil(() => !right.activeSelf, 10f));
+            if (session == 1)
+            {
+                Play.Replay();
+            }
+            bool[] asked = new bool[5];
+            for (int round = 0; round < 3; round++)
+            {
+                int t = Spin(out GameObject right, out _);
+                Assert.False(asked[t]);
+                asked[t] = true;
+                Host.Tap(Play.At(right));
+                Assert.True(Is(right, right.name + "_o"));
+                Assert.True(Host.RunUntil(() => results[t].activeSelf, 10f));
+                Assert.True(Host.RunUntil(() => !right.activeSelf, 10f));
+            }
+            Assert.True(Play.UntilOpen("PopupStamp"));
         }
-        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
@@ -225,9 +239,10 @@ public class Games1Tests
     }
 
     [Fact]
-    public void EveryFifthBlowGrowsTheBalloonAndTheFourthStagePopsIt()
+    public void EveryFifthBlowGrowsTheBalloonAndTheFourthStagePopsItAlsoInAReplay()
     {
         StartBalloon();
+        Sc_SceneManager.Instance.SetStampCount(4);
         string[] stages = { "1st", "2nd", "3rd", "4th" };
         for (int i = 0; i < 20; i++)
         {
@@ -238,6 +253,19 @@ public class Games1Tests
         Assert.True(Play.UntilOpen("PopupStamp"));
         GameObject confetti = GameObject.Find("ConfettiParticleSystem");
         Assert.True(confetti.GetComponent<ParticleSystem>().isPlaying);
+
+        Play.Replay();
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Host.Seconds(1.1f);
+        Host.Tap(Host.ScreenPoint(new Vector3(5f, -3f, 0f)));
+        Host.Seconds(1.1f);
+        for (int i = 0; i < 20; i++)
+        {
+            Host.Tap(Play.At(balloon));
+            Assert.True(Is(kid, "gm03_ch_" + stages[i / 5] + (i % 5 == 4 ? "_up" : "_t")));
+            Host.Seconds(0.8f);
+        }
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]

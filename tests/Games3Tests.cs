@@ -64,10 +64,11 @@ public class Games3Tests
     }
 
     [Fact]
-    public void HeartRunSpeedsUpWithHeartTapsAndEndsAtTheGoal()
+    public void HeartRunSpeedsUpWithHeartTapsAndEndsAtTheGoalAlsoInAReplay()
     {
         GameObject[] o = null;
         Play.NewRun("HeartGame", () => o = Heart());
+        Sc_SceneManager.Instance.SetStampCount(4);
         GameObject heart = o[0], walk = o[1], run = o[2];
         Host.Tap(Play.At(heart));
         Assert.True(walk.activeSelf);
@@ -85,10 +86,21 @@ public class Games3Tests
         Assert.Equal(new Vector3(-4f, -3f, 0f), GameObject.Find("GrassL").transform.position);
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.True(o[3].activeSelf && walk.activeSelf && Is(walk, "gm07_fin"));
+
+        Play.Replay();
+        Host.Tap(Play.At(heart));
+        for (int i = 0; i < 20; i++)
+        {
+            Host.Frame(25);
+            Host.Tap(Play.At(heart));
+        }
+        Assert.False(o[3].activeSelf);
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
-    public void HeartRunIgnoresTapsBesideTheHeartAndSlowsToAWalkWhenIdle()
+    public void HeartRunIgnoresTapsBesideTheHeartAndSlowsToAWalkWhenIdleButNoSlowerWhenTappedSlowly()
     {
         GameObject[] o = null;
         Play.NewRun("HeartGame", () => o = Heart());
@@ -99,6 +111,13 @@ public class Games3Tests
         Assert.True(o[2].activeSelf);
         Assert.True(Host.RunUntil(() => o[1].activeSelf, 5f));
         Assert.True(!o[2].activeSelf && Is(o[0], "gm07_heartBeat_walk"));
+        for (int i = 0; i < 12; i++)
+        {
+            Host.Tap(Play.At(o[0]));
+            Host.Seconds(3f);
+            Assert.True(o[0].GetComponent<Animator>().speed >= 1f);
+        }
+        Assert.True(o[2].activeSelf);
     }
 
     static GameObject[] Digestion()
@@ -131,9 +150,10 @@ public class Games3Tests
     }
 
     [Fact]
-    public void DigestionSwallowsTheFoodAndMovesItOnOrganByOrgan()
+    public void DigestionSwallowsTheFoodAndMovesItOnOrganByOrganAlsoInAReplay()
     {
         GameObject[] o = StartDigestion();
+        Sc_SceneManager.Instance.SetStampCount(4);
         Host.Down(Play.At(o[0]));
         Host.Move(Play.At(o[3]));
         Host.Move(Play.At(o[3]));
@@ -146,6 +166,22 @@ public class Games3Tests
         Host.Tap(Play.At(o[5]));
         Host.Seconds(1f);
         Assert.False(o[7].activeSelf);
+        TapUntil(o[6], () => o[7].activeSelf);
+        Assert.True(Play.UntilOpen("PopupStamp"));
+
+        Play.Replay();
+        Assert.True(GameObject.Find("Guide") && !o[7].activeSelf && !o[2].activeSelf);
+        Host.Seconds(1f);
+        Host.Tap(Play.At(o[3]));
+        Host.Down(Play.At(o[0]));
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Host.Move(Play.At(o[3]));
+        Host.Move(Play.At(o[3]));
+        Host.Up();
+        TapUntil(o[3], () => Is(o[1], "gm08_food01_tap"));
+        TapUntil(o[4], () => Is(o[1], "gm08_food01_tap02"));
+        TapUntil(o[5], () => Is(o[2], "gm08_food02_tap"));
+        Assert.True(Host.RunUntil(() => Is(o[2], "gm08_food02_idle02"), 5f));
         TapUntil(o[6], () => o[7].activeSelf);
         Assert.True(Play.UntilOpen("PopupStamp"));
     }
@@ -188,10 +224,11 @@ public class Games3Tests
     }
 
     [Fact]
-    public void ImmuneCellPunchesEveryGermWhileNewOnesGrow()
+    public void ImmuneCellPunchesEveryGermWhileNewOnesGrowAlsoInAReplay()
     {
         GameObject[] o = null;
         Play.NewRun("ImmuneGame", () => o = Immune());
+        Sc_SceneManager.Instance.SetStampCount(4);
         Host.Seconds(0.5f);
         Assert.True(Mathf.Abs(o[0].transform.position.y - 1f) > 0.05f);
         Host.Seconds(0.5f);
@@ -206,6 +243,21 @@ public class Games3Tests
         }
         Assert.True(Play.UntilOpen("PopupStamp"));
         Assert.Equal(Vector3.one, o[9].transform.localScale);
+
+        Play.Replay();
+        Assert.Contains(GameObject.Find("SoundManager").GetComponents<AudioSource>(), a => a.isPlaying);
+        Assert.True(GameObject.Find("Guide"));
+        Assert.All(o[..8], g => Assert.InRange(g.transform.localScale.x, 0.7f, 1f));
+        Host.Seconds(1f);
+        Host.Down(Play.At(o[9]));
+        foreach (GameObject g in o[..9])
+        {
+            Assert.True(Host.RunUntil(() => g.activeSelf && g.GetComponent<BoxCollider2D>().enabled, 5f));
+            Host.Move(Play.At(g));
+            Host.Move(Play.At(g));
+            Host.Seconds(0.8f);
+        }
+        Assert.True(Play.UntilOpen("PopupStamp"));
     }
 
     [Fact]
