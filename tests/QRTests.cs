@@ -104,6 +104,7 @@ public class QRTests
         Assert.True(Home());
 
         Run();
+        Sc_SceneManager.Instance.framework.Init();
         Show(Offer);
         Assert.True(Sc_SceneManager.Instance.GetFreeUserCheck());
         Click("StopIAPQR");
@@ -111,5 +112,7 @@ public class QRTests
         CloseBuy();
         Host.Frame(10);
         Assert.False(Popups.GetPopupActiveState("PopupBuy"));
+        Show("another code");
+        Assert.False(box.activeSelf);
     }
 }
