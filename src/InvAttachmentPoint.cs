@@ -24,7 +24,7 @@ public class InvAttachmentPoint : MonoBehaviour
             if (mPrefab != null)
             {
                 Transform trans = transform;
-                mChild = Instantiate(mPrefab, trans.position, trans.rotation) as GameObject;
+                mChild = Instantiate(mPrefab, trans.position, trans.rotation);
                 Transform ct = mChild.transform;
                 // Parent first, then zero the local transform so the child sits exactly on the
                 // point.

@@ -150,7 +150,7 @@ public class Sc_AnimationEventController : MonoBehaviour
         if (!effectObj)
             return;
 
-        GameObject effect = Instantiate(effectObj) as GameObject;
+        GameObject effect = Instantiate(effectObj);
         effect.transform.position = this.gameObject.transform.position;
         // The copy is forced to a tenth of unit scale whatever the prefab's own scale is.
         effect.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);

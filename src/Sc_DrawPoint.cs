@@ -83,7 +83,7 @@ public class Sc_DrawPoint : MonoBehaviour
         line.SetPosition(line.positionCount - 1, pos);
 
         PointInfo point;
-        point.obj = Instantiate(pointObj) as GameObject;
+        point.obj = Instantiate(pointObj);
         point.obj.transform.position = pos;
         // Scale follows the NGUI root's scale times fScaleFactor, e.g. root 0.0025 × 100 gives
         // 0.25.

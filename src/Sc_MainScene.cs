@@ -332,7 +332,7 @@ public class Sc_MainScene : Sc_BaseFW
 			PlayerPrefs.SetInt("PushCheck", 1);
 			PlayerPrefs.Save();
 
-			StartCoroutine(ZaldeVik.Util.Patcher.LogSender.SendEventLog("ubid", (Dictionary<string, object>)null));
+			StartCoroutine(ZaldeVik.Util.Patcher.LogSender.SendEventLog("ubid", null));
 		}
 
 		// Init EventPopupManager

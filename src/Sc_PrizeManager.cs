@@ -67,7 +67,7 @@ public class Sc_PrizeManager : Sc_BaseFW {
 		effect.SetActive (false);
 		// With no new sticker the fourth book is shown by default, so there must be at least four
 		// books.
-		if (nCurrentStickerIndex == -1f) {
+		if (nCurrentStickerIndex == -1) {
 			lstBook[3].SetActive(true);
 			nActivePrizeBook = 3;
 		}

@@ -228,8 +228,6 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
 
         Sc_SceneManager.Instance.inputManager.OnTouchScreen();
         scroll.DragScroller();
-
-        float offsetY = Sc_SceneManager.Instance.inputManager.GetDeltaPosPre().y;
     }
 
     public override void TouchEndedEvent()

@@ -86,7 +86,7 @@ namespace ZaldeVik
             }
             else
             {
-                GameObject prefab = GameObject.Instantiate(ResourceLoader.Load<GameObject>("Permission\\Prefabs\\PermissionCanvas"));
+                GameObject.Instantiate(ResourceLoader.Load<GameObject>("Permission\\Prefabs\\PermissionCanvas"));
             }
         }
     }

@@ -128,8 +128,6 @@ public class SSIAPModule : IStoreListener
 
 	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs args)
     {
-        string productId = args.purchasedProduct.definition.id;
-
         if (onPurchaseProduct != null)
         {
             onPurchaseProduct(args);

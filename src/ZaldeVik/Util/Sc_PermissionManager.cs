@@ -111,11 +111,11 @@ public class PermissionNotice : MonoBehaviour
         }
 
         lstPermissionImage = new List<string>() {
-			string.Concat("sspermission_internet"),
-			string.Concat("sspermission_network_state"),
-			string.Concat("sspermission_camera"),
-            string.Concat("sspermission_record"),
-            string.Concat("sspermission_write_external")
+			"sspermission_internet",
+			"sspermission_network_state",
+			"sspermission_camera",
+            "sspermission_record",
+            "sspermission_write_external"
         };
 
         // Time scale stays at zero until OnClickConfirm restores it.

@@ -127,7 +127,7 @@ namespace ZaldeVik.Util.MoreApps
 					GridLayoutGroup gridLayoutGroup = scrollView.transform.Find("Viewport").Find("Content").GetComponent<GridLayoutGroup>();
 					gridLayoutGroup.padding.left = iphoneOffset + 50;
 					RectTransform backButtonRect = backButton.GetComponent<RectTransform>();
-					Vector3 temp = backButtonRect.anchoredPosition;
+					Vector2 temp = backButtonRect.anchoredPosition;
 					temp.x += iphoneOffset;
 					backButtonRect.anchoredPosition = temp;
 				}
@@ -142,7 +142,7 @@ namespace ZaldeVik.Util.MoreApps
 					height -= iphoneOffset;
 
 					RectTransform tileBarRect = titleBar.GetComponent<RectTransform>();
-					Vector3 temp = tileBarRect.offsetMax;
+					Vector2 temp = tileBarRect.offsetMax;
 					temp.y -= iphoneOffset;
 					tileBarRect.offsetMax = temp;
 				}

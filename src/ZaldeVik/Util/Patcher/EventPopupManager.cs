@@ -417,7 +417,7 @@ namespace ZaldeVik.Util.Patcher
                         GameObject canvasObject = new GameObject("PopupCanvas");
                         Canvas canvas = canvasObject.AddComponent<Canvas>();
                         var scaler = canvasObject.AddComponent<CanvasScaler>();
-                        var graphicRaycaster = canvasObject.AddComponent<GraphicRaycaster>();
+                        canvasObject.AddComponent<GraphicRaycaster>();
 
                         GameObject eventSystem = new GameObject("EventSystem");
                         eventSystem.AddComponent<EventSystem>();
