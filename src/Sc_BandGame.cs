@@ -203,7 +203,7 @@ public class Sc_BandGame : Sc_BaseFW
             turnBackTrans.localScale = dragObj.transform.localScale;
             // Spins the band upright and enlarges it to 1.5x; position is left alone while
             // dragState is Drag.
-            toggleCor = AniCorToggle(transform.position, new Quaternion(0, 0, 0, 1), dragObj.transform.localScale * 1.5f);
+            toggleCor = AniCorToggle(transform.position, Quaternion.identity, dragObj.transform.localScale * 1.5f);
             StartCoroutine(toggleCor);
         }
     }

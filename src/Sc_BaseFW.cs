@@ -10,7 +10,7 @@ public class Sc_BaseFW : MonoBehaviour
 {
     private const int nFrameRate = 60;
 
-    protected Vector2 vMinScreenSize = new Vector2(0f, 0f);
+    protected Vector2 vMinScreenSize = Vector2.zero;
     protected Vector2 vMaxScreenSize = new Vector2(Screen.width, Screen.height);
 
     protected DragState dragState;

@@ -189,7 +189,7 @@ public class Sc_BrainMaze : Sc_BaseFW
 
     public override void TouchEndedEvent()
     {
-        playerObj.transform.localScale = new Vector3(1f, 1f, 1f);
+        playerObj.transform.localScale = Vector3.one;
 
         dragObj = null;
         isDraw = false;
@@ -234,7 +234,7 @@ public class Sc_BrainMaze : Sc_BaseFW
     #region 그림 그릴 때
     private void AddPoint()
     {
-        Vector3 vTouchPosition = new Vector3(0f, 0f, 0f);
+        Vector3 vTouchPosition = Vector3.zero;
         
         // 비율로 따짐 - ... 비율이 이상해서 영역을 등록함
         #if UNITY_EDITOR
@@ -296,7 +296,7 @@ public class Sc_BrainMaze : Sc_BaseFW
         eventController.PlayAudio(6);
         if (line.GetPointCount() > 0)
         {
-            playerObj.transform.localScale = new Vector3(1f, 1f, 1f);
+            playerObj.transform.localScale = Vector3.one;
             for (int i = line.GetPointCount() - 1; i > nLastPointCount; i--)
             {
                 GameObject point = line.GetPointInfo(i).Value.obj;

@@ -13,11 +13,11 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	private bool dragMove;
 	public bool isDragMove { get { return this.dragMove; } set { this.dragMove = value; } }
 
-	private Vector2 vMinScreenSize = new Vector2(0, 0);
+	private Vector2 vMinScreenSize = Vector2.zero;
 	private Vector2 vMaxScreenSize = new Vector2(Screen.width, Screen.height);
 
 
-	private Vector2 vMinCameraSize = new Vector2(0, 0);
+	private Vector2 vMinCameraSize = Vector2.zero;
 	private Vector2 vMaxCameraSize = new Vector2(Screen.width, Screen.height);
 
 	/// <summary>
@@ -71,7 +71,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	{
 		dragObj = null;
 
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Vector2 vMPos = Camera.main.ScreenToWorldPoint(pos);
 		// A zero direction and zero distance turn the ray into a point test at the touch position.
@@ -91,7 +91,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	public GameObject OnClickObj2DByTag(string objTag)
 	{
 		dragObj = null;
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Vector2 vMPos = Camera.main.ScreenToWorldPoint(pos);
 		RaycastHit2D hit = Physics2D.Raycast(vMPos, Vector2.zero);
@@ -113,7 +113,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	public GameObject OnClickObj2DByTagInList(string objTag)
 	{
 		dragObj = null;
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Vector2 vMPos = Camera.main.ScreenToWorldPoint(pos);
 		// Takes every collider under the point and returns the first one with the tag, so an
@@ -133,7 +133,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	public GameObject OnClickLayerObj2D(string objTag, int lay)
 	{
 		dragObj = null;
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Vector2 vMPos = Camera.main.ScreenToWorldPoint(pos);
 		// lay is a layer index and is shifted into a mask; hits farther than 100 units are
@@ -158,7 +158,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	{
 		dragObj = null;
 		RaycastHit hit;
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Ray ray = Camera.main.ScreenPointToRay(pos);
 		if (Physics.Raycast(ray, out hit))
@@ -176,7 +176,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 	{
 		dragObj = null;
 		RaycastHit hit;
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		Ray ray = Camera.main.ScreenPointToRay(pos);
 		if (Physics.Raycast(ray, out hit))
@@ -196,7 +196,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 
 	public GameObject OnClickUI(string uiTag)
 	{
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		dragObj = null;
 		// NGUI reports the hit widget through hoveredObject rather than returning it.
@@ -214,7 +214,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 
 	public GameObject OnClickLayerObj(string objTag, int lay)
 	{
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		dragObj = null;
 		RaycastHit hit;
@@ -242,7 +242,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 
 	public void EventDragMove(ref GameObject obj)
 	{
-		Vector3 pos = new Vector3(0, 0, 0);
+		Vector3 pos = Vector3.zero;
 		pos = Input.GetTouch(0).position;
 		// Clamped in screen pixels before the conversion to world space, so the object cannot be
 		// dragged past the screen bounds.
@@ -255,7 +255,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 
 	public void EventDragAwayMove(ref GameObject obj)
 	{
-		Vector3 normal = new Vector2(0, 0);
+		Vector3 normal = Vector2.zero;
 		float fOffset = 0;
 		normal = new Vector2(1, 0);
 		// Horizontal only and doubled: a 10 pixel finger move shifts the object 20 local units.
@@ -269,7 +269,7 @@ using UnityEngine; using System; using System.Collections; using System.Collecti
 
 	public void EventDragCameraMove()
 	{
-		Vector3 normal = new Vector2(0, 0);
+		Vector3 normal = Vector2.zero;
 		float fOffset = 0;
 		// The camera moves against the finger, so the scene appears to follow the finger.
 		normal = new Vector2(-1, 0);

@@ -407,7 +407,7 @@ public class Sc_ImmuneSystem : Sc_BaseFW
         enemy.SetActive(false);
 
         // Short gap before the replacement appears where this germ died.
-        yield return new WaitForSeconds(.5f);
+        yield return new WaitForSeconds(fEnemySpawnTime);
 
         if(nIndex != -1)
             StartCoroutine(ShowCorEnemy(enemy, nIndex));

@@ -225,19 +225,19 @@ public class Sc_MainScene : Sc_BaseFW
 		// Indexes outside 0 to 4 leave the sprite name as the bare prefix "main_title_".
 		switch (nLanguageIndex)
 		{
-		case 0:
+		case (int)Language.ENGLISH:
 			strLanguageMark += "en";
 			break;
-		case 1:
+		case (int)Language.KOREAN:
 			strLanguageMark += "ko";
 			break;
-		case 2:
+		case (int)Language.CHINESE:
 			strLanguageMark += "zh";
 			break;
-		case 3:
+		case (int)Language.JAPANESE:
 			strLanguageMark += "ja";
 			break;
-		case 4:
+		case (int)Language.SPANISH:
 			strLanguageMark += "es";
 			break;
 		}

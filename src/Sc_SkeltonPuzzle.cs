@@ -144,7 +144,7 @@ public class Sc_SkeltonPuzzle : Sc_BaseFW
 
             // Grows to 1.5 times the size; position is not moved while dragging, as AniCorToggle
             // only sets it when no drag is held.
-            toggleCor = AniCorToggle(transform.position, new Quaternion(0, 0, 0, 1), pickObj.transform.localScale*1.5f);
+            toggleCor = AniCorToggle(transform.position, Quaternion.identity, pickObj.transform.localScale*1.5f);
             StartCoroutine(toggleCor);
         }
         else

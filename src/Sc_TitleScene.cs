@@ -117,7 +117,7 @@ public class Sc_TitleScene : MonoBehaviour
 
         int langIndex = Sc_SceneManager.Instance.GetLanguage();
         // Only language index 1 gets the "ko" video; all others get "en".
-        if (langIndex == 1)
+        if (langIndex == (int)Language.KOREAN)
             videoName += "ko";
         else
             videoName += "en";

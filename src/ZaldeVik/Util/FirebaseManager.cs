@@ -205,29 +205,29 @@ namespace ZaldeVik.Util
             int cnt = 0;
             foreach (var topic in registerTopics)
             {
-                output.Append("ss_topic_" + topic + "|");
-                temp[cnt] = FirebaseMessaging.SubscribeAsync("ss_topic_" + topic);
+                output.Append(baseTopicKey + topic + "|");
+                temp[cnt] = FirebaseMessaging.SubscribeAsync(baseTopicKey + topic);
                 cnt++;
             }
             foreach (var topic in languageTopics)
             {
-                output.Append("ss_topic_" + topic + "|");
-                temp[cnt] = FirebaseMessaging.SubscribeAsync("ss_topic_" + topic);
+                output.Append(baseTopicKey + topic + "|");
+                temp[cnt] = FirebaseMessaging.SubscribeAsync(baseTopicKey + topic);
                 cnt++;
             }
             foreach (var topic in countryTopics)
             {
-                output.Append("ss_topic_" + topic + "|");
-                temp[cnt] = FirebaseMessaging.SubscribeAsync("ss_topic_" + topic);
+                output.Append(baseTopicKey + topic + "|");
+                temp[cnt] = FirebaseMessaging.SubscribeAsync(baseTopicKey + topic);
                 cnt++;
             }
 
             foreach (var topic in unsubscribeTopics)
             {
-                temp[cnt] = FirebaseMessaging.UnsubscribeAsync("ss_topic_" + topic);
+                temp[cnt] = FirebaseMessaging.UnsubscribeAsync(baseTopicKey + topic);
                 cnt++;
 
-                var t = "ss_topic_" + topic;
+                var t = baseTopicKey + topic;
                 if (output.ToString().Contains(t)) {
                     output.Replace(t + "|", "");
                 }

@@ -97,7 +97,7 @@ namespace ZaldeVik.Util
                 .setOnUpdateColor(var => { fade.color = var; });
             images.localScale = new Vector3(0, 0, 1);
             int openId = LeanTween.scale(images.gameObject
-                                       , new Vector3(1, 1, 1)
+                                       , Vector3.one
                                        , .2f).setEaseOutBack().id;
             while (LeanTween.isTweening(openId)) yield return null;
 

@@ -149,7 +149,7 @@ public class PermissionNotice : MonoBehaviour
             img.sprite = ResourceLoader.Load<Sprite>("Permission\\Images\\" + lstPermissionImage[i], null);
             img.SetNativeSize();
 
-            img.transform.localScale = new Vector3(1, 1, 1);
+            img.transform.localScale = Vector3.one;
             nPermissionCount++;
 
             fReachYPos += 221;

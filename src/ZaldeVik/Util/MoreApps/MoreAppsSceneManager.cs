@@ -125,7 +125,7 @@ namespace ZaldeVik.Util.MoreApps
 				if (isIphoneXRatio)
 				{
 					GridLayoutGroup gridLayoutGroup = scrollView.transform.Find("Viewport").Find("Content").GetComponent<GridLayoutGroup>();
-					gridLayoutGroup.padding.left = iphoneOffset + 50;
+					gridLayoutGroup.padding.left = iphoneOffset + bannerPadding;
 					RectTransform backButtonRect = backButton.GetComponent<RectTransform>();
 					Vector2 temp = backButtonRect.anchoredPosition;
 					temp.x += iphoneOffset;
