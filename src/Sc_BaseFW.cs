@@ -67,13 +67,13 @@ public class Sc_BaseFW : MonoBehaviour
         Transform home = ui.transform.Find("HomeButton");
         if (home)
         {
-            EventDelegate volumeSound = new EventDelegate(Sc_PopupController.Instance.transform.Find("PopupSoundManager").GetComponent<Sc_SoundManager>(), "PlayAudio");
+            EventDelegate homeBtnSound = new EventDelegate(Sc_PopupController.Instance.transform.Find("PopupSoundManager").GetComponent<Sc_SoundManager>(), "PlayAudio");
             EventDelegate.Parameter param = new EventDelegate.Parameter();
             param.value = 10;
             param.expectedType = typeof(int);
             // The home button plays sound 10 through the popup sound manager when clicked.
-            volumeSound.parameters[0] = param;
-            EventDelegate.Add(home.GetComponent<UIButton>().onClick, volumeSound);
+            homeBtnSound.parameters[0] = param;
+            EventDelegate.Add(home.GetComponent<UIButton>().onClick, homeBtnSound);
         }
     }
 
@@ -217,11 +217,11 @@ public class Sc_BaseFW : MonoBehaviour
 
         Transform stickerPos = GameObject.Find("StickerPosGroup").transform;
         Transform sticker = GameObject.Find("StickerGroup").transform;
-        foreach (Transform child in sticker)
+        foreach (Transform group in sticker)
         {
-            foreach (Transform child2 in child)
+            foreach (Transform item in group)
             {
-                child2.gameObject.SetActive(false);
+                item.gameObject.SetActive(false);
             }
         }
         if (closeBtn == null)
@@ -259,11 +259,11 @@ public class Sc_BaseFW : MonoBehaviour
             int nAddCount = 3 - randomList.Count;
             for (int i = 0; i < nAddCount;)
             {
-                int num = Random.Range(0, 30);
+                int nStickerId = Random.Range(0, 30);
                 bool isDuplicate = false;
                 foreach (int j in randomList)
                 {
-                    if (j == num)
+                    if (j == nStickerId)
                     {
                         isDuplicate = true;
                         break;
@@ -273,7 +273,7 @@ public class Sc_BaseFW : MonoBehaviour
                 {
                     continue;
                 }
-                randomList.Add(num);
+                randomList.Add(nStickerId);
                 ++i;
             }
         }

@@ -150,9 +150,9 @@ public class Sc_DownloadManager : MonoBehaviour
         MD5 md5 = MD5.Create();
         // The MD5 hash becomes hex without dashes and is compared case-insensitively, so "AB12"
         // matches "ab12".
-        string json_md5check = System.BitConverter.ToString(md5.ComputeHash(fileBinary)).Replace("-", string.Empty);
+        string fileMd5 = System.BitConverter.ToString(md5.ComputeHash(fileBinary)).Replace("-", string.Empty);
 
-        if (string.Compare(json_md5check, checkSum, true) == 0)
+        if (string.Compare(fileMd5, checkSum, true) == 0)
             return true;
 
         return false;

@@ -27,7 +27,7 @@ public class Sc_HeartRun : Sc_BaseFW
     GameObject goalObj;
 
     GameObject guidPointer;
-    GameObject conflictParticle;
+    GameObject confettiParticle;
 
     List<GameObject> lstTreeL;
     List<GameObject> lstTreeR;
@@ -135,7 +135,7 @@ public class Sc_HeartRun : Sc_BaseFW
 
             // Started here, so the guide hand shows only on the first Init.
             StartCoroutine(AniCorFrist());
-            conflictParticle = GameObject.Find("ConfettiParticleSystem");
+            confettiParticle = GameObject.Find("ConfettiParticleSystem");
 
             vMinScreenSize = new Vector2(Screen.width * 0.1f, Screen.height * 0.1f);
             vMaxScreenSize = new Vector2(Screen.width * 0.9f, Screen.height * 0.9f);
@@ -361,39 +361,39 @@ public class Sc_HeartRun : Sc_BaseFW
 
         int nextIndex = 0;
 
-        int lstSideCount = lstTreeTargetPos.Count;
-        int lstCenterCount = lstFloor.Count;
+        int nSideCount = lstTreeTargetPos.Count;
+        int nCenterCount = lstFloor.Count;
 
         while (true)
         {
             while (fT < 1f)
             {
-                for (int i = 0; i < lstSideCount; i++)
+                for (int i = 0; i < nSideCount; i++)
                 {
                     // Each side object moves from the slot before toward slot "next". Slots wrap
                     // around, and nextIndex moves by one every full cycle, so the row looks like
                     // it scrolls without end.
-                    int next = (nextIndex + i + 1) % lstSideCount;
-                    int softPrev = (next == 0) ? lstSideCount - 1 : next - 1;
+                    int next = (nextIndex + i + 1) % nSideCount;
+                    int prev = (next == 0) ? nSideCount - 1 : next - 1;
 
-                    lstTreeL[i].transform.position = Vector3.Lerp(lstTreeTargetPos[softPrev], lstTreeTargetPos[next], fT);
-                    lstTreeL[i].transform.localScale = Vector3.Lerp(lstTreeTargetScale[softPrev], lstTreeTargetScale[next], fT);
+                    lstTreeL[i].transform.position = Vector3.Lerp(lstTreeTargetPos[prev], lstTreeTargetPos[next], fT);
+                    lstTreeL[i].transform.localScale = Vector3.Lerp(lstTreeTargetScale[prev], lstTreeTargetScale[next], fT);
 
-                    Vector3 soft = new Vector3(-lstTreeTargetPos[softPrev].x, lstTreeTargetPos[softPrev].y, lstTreeTargetPos[softPrev].z);
-                    Vector3 next2 = new Vector3(-lstTreeTargetPos[next].x, lstTreeTargetPos[next].y, lstTreeTargetPos[next].z);
-                    lstTreeR[i].transform.position = Vector3.Lerp(soft, next2, fT);
-                    lstTreeR[i].transform.localScale = Vector3.Lerp(lstTreeTargetScale[softPrev], lstTreeTargetScale[next], fT);
+                    Vector3 treePrev = new Vector3(-lstTreeTargetPos[prev].x, lstTreeTargetPos[prev].y, lstTreeTargetPos[prev].z);
+                    Vector3 treeNext = new Vector3(-lstTreeTargetPos[next].x, lstTreeTargetPos[next].y, lstTreeTargetPos[next].z);
+                    lstTreeR[i].transform.position = Vector3.Lerp(treePrev, treeNext, fT);
+                    lstTreeR[i].transform.localScale = Vector3.Lerp(lstTreeTargetScale[prev], lstTreeTargetScale[next], fT);
 
-                    lstGrassL[i].transform.position = Vector3.Lerp(lstGrassTargetPos[softPrev], lstGrassTargetPos[next], fT);
-                    lstGrassL[i].transform.localScale = Vector3.Lerp(lstGrassTargetScale[softPrev], lstGrassTargetScale[next], fT);
+                    lstGrassL[i].transform.position = Vector3.Lerp(lstGrassTargetPos[prev], lstGrassTargetPos[next], fT);
+                    lstGrassL[i].transform.localScale = Vector3.Lerp(lstGrassTargetScale[prev], lstGrassTargetScale[next], fT);
 
-                    Vector3 grassSoft = new Vector3(-lstGrassTargetPos[softPrev].x, lstGrassTargetPos[softPrev].y, lstGrassTargetPos[softPrev].z);
+                    Vector3 grassPrev = new Vector3(-lstGrassTargetPos[prev].x, lstGrassTargetPos[prev].y, lstGrassTargetPos[prev].z);
                     Vector3 grassNext = new Vector3(-lstGrassTargetPos[next].x, lstGrassTargetPos[next].y, lstGrassTargetPos[next].z);
-                    lstGrassR[i].transform.position = Vector3.Lerp(grassSoft, grassNext, fT);
-                    lstGrassR[i].transform.localScale = Vector3.Lerp(lstGrassTargetScale[softPrev], lstGrassTargetScale[next], fT);
+                    lstGrassR[i].transform.position = Vector3.Lerp(grassPrev, grassNext, fT);
+                    lstGrassR[i].transform.localScale = Vector3.Lerp(lstGrassTargetScale[prev], lstGrassTargetScale[next], fT);
                 }
 
-                for (int i = 0; i < lstCenterCount; i++)
+                for (int i = 0; i < nCenterCount; i++)
                 {
                     Transform tempTrans = lstFloor[i].transform;
                     tempTrans.position = Vector3.Lerp(lstFloorFirstPos[i], lstFloorTarget[i].transform.position, fT);
@@ -407,19 +407,19 @@ public class Sc_HeartRun : Sc_BaseFW
 
                 // The object heading into the last slot is put at slot 0, so it comes back in from
                 // the start point instead of sliding across the screen.
-                lstTreeL[lstSideCount - 1 - nextIndex].transform.position = lstTreeTargetPos[0];
-                lstTreeL[lstSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
+                lstTreeL[nSideCount - 1 - nextIndex].transform.position = lstTreeTargetPos[0];
+                lstTreeL[nSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
 
                 Vector3 treePosFirst = new Vector3(-lstTreeTargetPos[0].x, lstTreeTargetPos[0].y, lstTreeTargetPos[0].z);
-                lstTreeR[lstSideCount - 1 - nextIndex].transform.position = treePosFirst;
-                lstTreeR[lstSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
+                lstTreeR[nSideCount - 1 - nextIndex].transform.position = treePosFirst;
+                lstTreeR[nSideCount - 1 - nextIndex].transform.localScale = lstTreeTargetScale[0];
 
-                lstGrassL[lstSideCount - 1 - nextIndex].transform.position = lstGrassTargetPos[0];
-                lstGrassL[lstSideCount - 1 - nextIndex].transform.localScale = lstGrassTargetScale[0];
+                lstGrassL[nSideCount - 1 - nextIndex].transform.position = lstGrassTargetPos[0];
+                lstGrassL[nSideCount - 1 - nextIndex].transform.localScale = lstGrassTargetScale[0];
 
                 Vector3 grassPosFirst = new Vector3(-lstGrassTargetPos[0].x, lstGrassTargetPos[0].y, lstGrassTargetPos[0].z);
-                lstGrassR[lstSideCount - 1 - nextIndex].transform.position = grassPosFirst;
-                lstGrassR[lstSideCount - 1 - nextIndex].transform.localScale = lstGrassTargetScale[0];
+                lstGrassR[nSideCount - 1 - nextIndex].transform.position = grassPosFirst;
+                lstGrassR[nSideCount - 1 - nextIndex].transform.localScale = lstGrassTargetScale[0];
 
                 // Distance adds 0.005 plus the tap factor on each step. With no taps, reaching 20
                 // takes 4000 steps of 0.05 s each.
@@ -429,11 +429,11 @@ public class Sc_HeartRun : Sc_BaseFW
             }
 
             fT = 0f;
-            nextIndex = (nextIndex + 1) % lstSideCount;
+            nextIndex = (nextIndex + 1) % nSideCount;
 
             // The floor moves from its start to its target in each cycle, then snaps back to the
             // start to repeat.
-            for (int i = 0; i < lstCenterCount; i++)
+            for (int i = 0; i < nCenterCount; i++)
             {
                 lstFloor[i].transform.position = lstFloorFirstPos[i];
                 lstFloor[i].transform.localScale = lstFloorFirstScale[i];
@@ -518,8 +518,8 @@ public class Sc_HeartRun : Sc_BaseFW
         // The audio index depends on the language, so one clip is stored per language starting at
         // index 1.
         eventController.PlayAudio(1 + Sc_SceneManager.Instance.GetLanguage());
-        conflictParticle.SetActive(true);
-        conflictParticle.GetComponent<ParticleSystem>().Play();
+        confettiParticle.SetActive(true);
+        confettiParticle.GetComponent<ParticleSystem>().Play();
         yield return new WaitForSeconds(3f);
         ActiveStamp();
     }

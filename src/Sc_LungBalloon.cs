@@ -15,7 +15,7 @@ public class Sc_LungBalloon : Sc_BaseFW
     private int nStage = 1;
     private GameObject guidPointer;
     private GameObject guidLine;
-    private GameObject conflictParticle;
+    private GameObject confettiParticle;
     private IEnumerator cor;
 
     private Animator kidAni;
@@ -32,7 +32,7 @@ public class Sc_LungBalloon : Sc_BaseFW
             guidPointer = GameObject.Find("GuideHand");
             guidLine = GameObject.Find("GuidLine");
             kidAni = GameObject.Find("Kid").GetComponent<Animator>();
-            conflictParticle = GameObject.Find("ConfettiParticleSystem");
+            confettiParticle = GameObject.Find("ConfettiParticleSystem");
             vMinScreenSize = new Vector2(Screen.width * .1f, Screen.height * .1f);
             vMaxScreenSize = new Vector2(Screen.width * .9f, Screen.height * .9f);
             Sc_SceneManager.Instance.inputManager.SetScreenSize(vMinScreenSize, vMaxScreenSize);
@@ -62,7 +62,7 @@ public class Sc_LungBalloon : Sc_BaseFW
             = bp.transform.GetChild(nRand).GetComponent<SpriteRenderer>().sprite;
         nowBalloonFr.GetComponent<SpriteRenderer>().sprite
             = bep.transform.GetChild(nRand).GetComponent<SpriteRenderer>().sprite;
-        conflictParticle.SetActive(false);
+        confettiParticle.SetActive(false);
         //전체 UI및 오브젝트를 보여주는 코루틴 실행
         cor = AniCorFrist();
         StartCoroutine(cor);
@@ -217,8 +217,8 @@ public class Sc_LungBalloon : Sc_BaseFW
             yield return wait;
         }
 
-        conflictParticle.SetActive(true);
-        conflictParticle.GetComponent<ParticleSystem>().Play();
+        confettiParticle.SetActive(true);
+        confettiParticle.GetComponent<ParticleSystem>().Play();
 
         eventController.PlayAudio(6);
 

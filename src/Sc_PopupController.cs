@@ -82,7 +82,7 @@ public class Sc_PopupController : MonoBehaviour {
             {
                 {
                     // Close plays the button's own sound first; the popup hides only when that
-                    // sound ends (CorPlayBGM).
+                    // sound ends (CorClosePopup).
                     EventDelegate evClose = new EventDelegate(Instance, "ClosePopupBtn");
 
                     EventDelegate.Parameter param = new EventDelegate.Parameter();
@@ -111,8 +111,8 @@ public class Sc_PopupController : MonoBehaviour {
         {
             foreach (Transform tsl in goLanguageTemp.transform)
             {
-                EventDelegate evClose = new EventDelegate(Instance, "ChangeLanguagePopup");
-                EventDelegate.Add(tsl.gameObject.GetComponent<UIButton>().onClick, evClose);
+                EventDelegate evLanguageBtn = new EventDelegate(Instance, "ChangeLanguagePopup");
+                EventDelegate.Add(tsl.gameObject.GetComponent<UIButton>().onClick, evLanguageBtn);
             }
         }
 
@@ -136,11 +136,11 @@ public class Sc_PopupController : MonoBehaviour {
             EventDelegate.Add(goInfoBtnTemp.GetComponent<UIButton>().onClick, evInfoBtnSound);
         }
 
-        GameObject goMoreApphearBtnTemp = GameObject.Find("MoreApps");
-        if (goMoreApphearBtnTemp)
+        GameObject goMoreAppsTemp = GameObject.Find("MoreApps");
+        if (goMoreAppsTemp)
         {
             EventDelegate evMoreApps = new EventDelegate(Sc_SceneManager.Instance, "JumpToMoreApps");
-            EventDelegate.Add(goMoreApphearBtnTemp.GetComponent<UIButton>().onClick, evMoreApps);
+            EventDelegate.Add(goMoreAppsTemp.GetComponent<UIButton>().onClick, evMoreApps);
         }
 
         GameObject goPrizeTemp = GameObject.Find("PrizeButton");
@@ -160,33 +160,33 @@ public class Sc_PopupController : MonoBehaviour {
 
 
 
-        GameObject goPrizeGuide = GameObject.Find("StickerBtn");
-        if (goPrizeGuide)
+        GameObject goStickerBtn = GameObject.Find("StickerBtn");
+        if (goStickerBtn)
         {
             EventDelegate evPrizeBtn = new EventDelegate(Sc_SceneManager.Instance, "JumpToPrizeScene");
-            EventDelegate.Add(goPrizeGuide.GetComponent<UIButton>().onClick, evPrizeBtn);
+            EventDelegate.Add(goStickerBtn.GetComponent<UIButton>().onClick, evPrizeBtn);
 
             evPrizeBtn = new EventDelegate(Instance, "ClosePopup");
             EventDelegate.Parameter param = new EventDelegate.Parameter();
             param.value = GameObject.Find("PopupSticker");
             param.expectedType = typeof(GameObject);
             evPrizeBtn.parameters[0] = param;
-            EventDelegate.Add(goPrizeGuide.GetComponent<UIButton>().onClick, evPrizeBtn);
+            EventDelegate.Add(goStickerBtn.GetComponent<UIButton>().onClick, evPrizeBtn);
         }
 
         // Every language variant has its own BuyBtn, and all of them lead to the parental gate.
         for (int i = 0; i < diPopupLanguage["PopupBuy"].Count; ++i)
         {
-            GameObject goBuyLanguageLock = diPopupLanguage["PopupBuy"][i].transform.Find("BuyBtn").gameObject;
-            EventDelegate evPrizeBtn = new EventDelegate(Instance, "ActiveKidsLock");
-            EventDelegate.Add(goBuyLanguageLock.GetComponent<UIButton>().onClick, evPrizeBtn);
+            GameObject goBuyBtn = diPopupLanguage["PopupBuy"][i].transform.Find("BuyBtn").gameObject;
+            EventDelegate evBuyBtn = new EventDelegate(Instance, "ActiveKidsLock");
+            EventDelegate.Add(goBuyBtn.GetComponent<UIButton>().onClick, evBuyBtn);
         }
 
         for (int i = 0; i < diPopupLanguage["PopupInfo"].Count; ++i)
         {
-            GameObject goBuyLanguageLock = diPopupLanguage["PopupInfo"][i].transform.Find("RestoreBtn").gameObject;
-            EventDelegate evPrizeBtn = new EventDelegate(SSIAPCallback.Instance, "RestoreProduct");
-            EventDelegate.Add(goBuyLanguageLock.GetComponent<UIButton>().onClick, evPrizeBtn);
+            GameObject goRestoreBtn = diPopupLanguage["PopupInfo"][i].transform.Find("RestoreBtn").gameObject;
+            EventDelegate evRestoreBtn = new EventDelegate(SSIAPCallback.Instance, "RestoreProduct");
+            EventDelegate.Add(goRestoreBtn.GetComponent<UIButton>().onClick, evRestoreBtn);
         }
 
         GameObject goQRBtn = diPopup["PopupInfo"].transform.Find("QRBtn").gameObject;
@@ -253,13 +253,13 @@ public class Sc_PopupController : MonoBehaviour {
     public void ClosePopupBtn(AudioSource audioSource, GameObject pop)
     {
         audioSource.Play();
-        StartCoroutine(CorPlayBGM(audioSource, pop));
+        StartCoroutine(CorClosePopup(audioSource, pop));
     }
 
     /// <summary>
     /// Polls once per frame until the close sound has finished.
     /// </summary>
-    IEnumerator CorPlayBGM(AudioSource audioSource, GameObject pop)
+    IEnumerator CorClosePopup(AudioSource audioSource, GameObject pop)
     {
         while (audioSource.isPlaying)
         {

@@ -72,8 +72,8 @@ public class Sc_QRScene : Sc_BaseFW
         qrDecodeController.Reset();
 
         // Removed first, so repeated resets leave the handler added once.
-        qrDecodeController.onQRScanFinished -= gg;
-        qrDecodeController.onQRScanFinished += gg;
+        qrDecodeController.onQRScanFinished -= OnQRScanFinished;
+        qrDecodeController.onQRScanFinished += OnQRScanFinished;
     }
 
     public void CloseMessageBox()
@@ -132,7 +132,7 @@ public class Sc_QRScene : Sc_BaseFW
 	#endregion
 
 	#region GoWork
-	private void gg(string dataText)
+	private void OnQRScanFinished(string dataText)
 	{
 		if (string.IsNullOrEmpty(dataText))
 			return;

@@ -60,10 +60,10 @@ namespace ZaldeVik.Util
                 instance = cp.GetComponent<KidsLock>();
             }
             
-            SystemLanguage nowLanguage = instance.Language;
+            SystemLanguage previousLanguage = instance.Language;
             instance.Language = language;
             instance.result = callback;
-            instance.OnOpen(nowLanguage != language || instance.images == null);
+            instance.OnOpen(previousLanguage != language || instance.images == null);
         }
         #endregion
 
@@ -94,7 +94,7 @@ namespace ZaldeVik.Util
             // in 0.2 s.
             LeanTween.value(fade.gameObject, new Color32(0, 0, 0, 0)
                                            , new Color32(0, 0, 0, 75), .1f)
-                .setOnUpdateColor(var => { fade.color = var; });
+                .setOnUpdateColor(color => { fade.color = color; });
             images.localScale = new Vector3(0, 0, 1);
             int openId = LeanTween.scale(images.gameObject
                                        , Vector3.one
@@ -115,7 +115,7 @@ namespace ZaldeVik.Util
             SoundManager.Instance.PlaySound("KidsLock/Sounds/button");
             LeanTween.value(fade.gameObject, new Color32(0, 0, 0, 75)
                                            , new Color32(0, 0, 0, 0), .1f)
-                .setOnUpdateColor(var => { fade.color = var; });
+                .setOnUpdateColor(color => { fade.color = color; });
             int closeId = LeanTween.scale(images.gameObject
                                        , new Vector3(0, 0, 1)
                                        , .2f).setEaseInBack().id;
@@ -139,25 +139,25 @@ namespace ZaldeVik.Util
                 inputResources[i] = ResourceLoader.Load<Sprite>(string.Format("{0}/kidslock_num_{1}", imagePath, i), language);
             
             inputImages      = new Image[3];
-            Transform inputs = images.Find("Input_Panal");
+            Transform inputPanel = images.Find("Input_Panal");
             for (int i = 0; i <= 2; i++)
             {
-                inputImages[i] = inputs.Find(string.Format("Input_{0}", i)).GetComponent<Image>();
+                inputImages[i] = inputPanel.Find(string.Format("Input_{0}", i)).GetComponent<Image>();
                 inputImages[i].gameObject.SetActive(false);
             }
 
             //버튼 초기화
             buttons          = new Button[10];
-            Transform panels = images.Find("Button_Panel");
+            Transform buttonPanel = images.Find("Button_Panel");
             for (int i = 0; i <= 9; i++)
-                buttons[i] = panels.Find(string.Format("Button_{0}", i)).GetComponent<Button>();
+                buttons[i] = buttonPanel.Find(string.Format("Button_{0}", i)).GetComponent<Button>();
             for (int i = 0; i < buttons.Length; i++)
             {
                 // Copy the loop index so each listener keeps its own digit; capturing i directly
                 // would give every button the final value 10.
-                int num = i;
+                int digit = i;
                 buttons[i].onClick.RemoveAllListeners();
-                buttons[i].onClick.AddListener(() => OnInput(num));
+                buttons[i].onClick.AddListener(() => OnInput(digit));
             }
 
             wordNumResources  = new Sprite[10];
@@ -218,7 +218,7 @@ namespace ZaldeVik.Util
                 inputImages[i].gameObject.SetActive(false);
         }
 
-        private void OnInput(int num)           //사용자 입력값을 받는 함수
+        private void OnInput(int digit)         //사용자 입력값을 받는 함수
         {
             SoundManager.Instance.PlaySound("KidsLock/Sounds/button");
             // The click sound plays even while input is locked.
@@ -227,9 +227,9 @@ namespace ZaldeVik.Util
             if (inputs.Count > 2)               return;
 
             inputImages[inputs.Count].gameObject.SetActive(true);
-            inputImages[inputs.Count].sprite = inputResources[num];
+            inputImages[inputs.Count].sprite = inputResources[digit];
             inputImages[inputs.Count].SetNativeSize();
-            inputs.Add(num);
+            inputs.Add(digit);
 
             if (inputs.Count >= 3)
             {

@@ -135,7 +135,7 @@ public class PermissionNotice : MonoBehaviour
     void SettingPermission(RectTransform root, int mask)
     {
         // Height starts at 30 and grows by 221 for each shown image; e.g. two images give 472.
-        int fReachYPos = 30;
+        int nReachYPos = 30;
 
         for (int i = 0; i < lstPermissionImage.Count; i++) {
             if((mask >> i & 1) != 1) {
@@ -152,12 +152,12 @@ public class PermissionNotice : MonoBehaviour
             img.transform.localScale = Vector3.one;
             nPermissionCount++;
 
-            fReachYPos += 221;
+            nReachYPos += 221;
         }
 
-        root.sizeDelta = new Vector2(root.sizeDelta.x, fReachYPos);
+        root.sizeDelta = new Vector2(root.sizeDelta.x, nReachYPos);
         // Adds to the existing content height, so each call enlarges contents further.
-        contents.sizeDelta = new Vector2(contents.sizeDelta.x, contents.sizeDelta.y + fReachYPos);
+        contents.sizeDelta = new Vector2(contents.sizeDelta.x, contents.sizeDelta.y + nReachYPos);
     }
 
     public void OnClickConfirm()

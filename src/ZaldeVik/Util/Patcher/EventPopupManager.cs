@@ -104,8 +104,8 @@ namespace ZaldeVik.Util.Patcher
         }
 
         //구매팝업창을 열어주는 델리게이트
-        public delegate void Del();
-        public static Del OpenPuchasePageDelegate;
+        public delegate void OpenPurchasePageDel();
+        public static OpenPurchasePageDel OpenPuchasePageDelegate;
         
 
         /// <summary>

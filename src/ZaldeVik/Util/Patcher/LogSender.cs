@@ -156,9 +156,9 @@ namespace ZaldeVik.Util.Patcher {
                     JObject failedEventLog = JObject.Parse(File.ReadAllText(failedEventLogListFilePath));
                     List<EventLog> failedEventLogList = failedEventLog["failed_event"].ToObject<List<EventLog>>();
 
-                    foreach (EventLog failedEventLog2 in failedEventLogList)
+                    foreach (EventLog failedEvent in failedEventLogList)
                     {
-                        eventLogList.Add(failedEventLog2);
+                        eventLogList.Add(failedEvent);
                     }
                     // The file is deleted before the request, so if the request fails the merged
                     // list is the only copy until SaveFailedLog rewrites it.

@@ -272,10 +272,10 @@ namespace ZaldeVik.Util.Patcher
 
         public static Sprite LoadImage(string localPath)
         {
-            byte[] b = File.ReadAllBytes(localPath);
-            Texture2D text = new Texture2D(0, 0);
-            text.LoadImage(b);
-            return Sprite.Create(text, new Rect(0f, 0f, (float)text.width, (float)text.height), Vector2.zero, 100f);
+            byte[] bytes = File.ReadAllBytes(localPath);
+            Texture2D texture = new Texture2D(0, 0);
+            texture.LoadImage(bytes);
+            return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), Vector2.zero, 100f);
         }
 
         /// <summary>
